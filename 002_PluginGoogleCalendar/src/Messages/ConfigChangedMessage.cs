@@ -1,0 +1,3 @@
+namespace PluginGoogleCalendar.Messages;
+
+public class ConfigChangedMessage();

@@ -1,0 +1,6 @@
+namespace PluginGoogleCalendar.Messages;
+
+public class PluginStateChangedMessage(bool running)
+{
+    public bool Running { get; } = running;
+}
