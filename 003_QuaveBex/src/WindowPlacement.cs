@@ -75,4 +75,19 @@ namespace QuaveBex
         private const int SW_SHOWNORMAL = 1;
         private const int SW_SHOWMINIMIZED = 2;
     }
+
+    /// <summary>
+    /// The Win32 WINDOWPLACEMENT layout; public fields so it serialises to XML.
+    /// </summary>
+    [Serializable]
+    [StructLayout(LayoutKind.Sequential)]
+    public struct WINDOWPLACEMENT
+    {
+        public int length;
+        public int flags;
+        public int showCmd;
+        public POINT minPosition;
+        public POINT maxPosition;
+        public RECT normalPosition;
+    }
 }
