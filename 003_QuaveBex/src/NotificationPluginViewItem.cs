@@ -265,9 +265,8 @@ namespace QuaveBex
         {
             Application.Current.Dispatcher.Invoke(new Action(delegate
             {
-                // Settings are stored under the plugin's Name here, but ConfigureItem stores them
-                // under ID.
-                LuxSettings.WriteNotificationPluginSettings((sender as INotificationPlugin).Name,
+                // Stored under the connection's ID, where ConfigureItem and loading keep them.
+                LuxSettings.WriteNotificationPluginSettings(ID,
                     (e as NotificationSettingsChangedEventArgs).settings);
             }));
         }

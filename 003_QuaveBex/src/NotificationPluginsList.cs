@@ -91,6 +91,10 @@ namespace QuaveBex
                     }
                 }
             }
+
+            // AddPlugin saves before each item joins the list, and a disabled item never saves
+            // again, so the full list is saved once here.
+            SavePlugins();
         }
 
 

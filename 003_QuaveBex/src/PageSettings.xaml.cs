@@ -40,6 +40,31 @@ public partial class PageSettings
   public bool HasBusyTagError => !string.IsNullOrWhiteSpace(BusyTagError);
   public List<BusyTagItem> BusyTagItems { get; }
 
+  public PageSettings()
+  {
+    _configManager = ConfigManager.Instance;
+    _incomingWebhooks = IncomingWebhooks.Instance;
+    _busyTagAdapter = BusyTagAdapter.Instance;
+    BluetoothManager = BluetoothManager.Instance;
+    KnownDevicePairs = new List<KnownDevicePair>();
+    SignalDevices = new List<SignalDevice>();
+    BusyTagItems = BusyTagImageName.List.Select(name => new BusyTagItem(name.Name, name)).ToList();
+    _selectedBusytagItem = BusyTagItems[0];
+
+    InitializeComponent();
+
+    BluetoothManager.ConnectedDevices.CollectionChanged += OnDevicesChanged;
+    BluetoothManager.PendingDevices.CollectionChanged += OnDevicesChanged;
+    OnDevicesChanged(this, null);
+    _busyTagAdapter.DeviceChanged += OnBusyTagChanged;
+    OnBusyTagChanged();
+    InitSignalAdapterAsync().Forget();
+
+    // The listener runs from program start when enabled, not only once this page has loaded.
+    if (LuxSettings.IncomingWebhookEnabled)
+      _incomingWebhooks.Start();
+  }
+
   public bool SignalControlEnabled
   {
     get => _configManager.ConfigModel.Signal.ControlEnabled;
@@ -78,6 +103,7 @@ public partial class PageSettings
       if (value.Equals(_sliderDisplayBrightness)) return;
       _sliderDisplayBrightness = value;
       OnPropertyChanged(nameof(SliderDisplayBrightness));
+      _busyTagAdapter.Device.IfSome(device => device.SetDisplayBrightnessAsync((int)value).Forget());
     }
   }
 
@@ -105,6 +131,8 @@ public partial class PageSettings
     {
       LuxSettings.SavingDisabled = false;
     }
+
+    OnAnalyticsInitialized(Task.CompletedTask);
   }
 
   private bool _analyticsReady;

@@ -327,6 +327,8 @@ public partial class PaneGeneralColor : UserControl
             ellipseCustom.SendBrush = new SolidColorBrush();
         }
 
-        ((SolidColorBrush)ellipseCustom.SendBrush).Color = color;
+        // The send colour carries the custom alpha 0xfd that LuxCustomColorMediator gives every
+        // custom colour, so a custom colour set elsewhere matches this toggle.
+        ((SolidColorBrush)ellipseCustom.SendBrush).Color = Color.FromArgb(0xfd, color.R, color.G, color.B);
     }
 }
