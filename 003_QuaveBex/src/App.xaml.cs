@@ -36,7 +36,8 @@ namespace QuaveBex
         {
             global::Sentry.SentrySdk.Init(options =>
             {
-                options.Dsn = "YOUR_SENTRY_DSN";
+                // QUAVEBEX_SENTRY_DSN unset gives an empty DSN, which leaves Sentry off.
+                options.Dsn = Environment.GetEnvironmentVariable("QUAVEBEX_SENTRY_DSN") ?? "";
                 options.IsGlobalModeEnabled = true;
                 options.StackTraceMode = StackTraceMode.Enhanced;
 
@@ -119,10 +120,10 @@ namespace QuaveBex
                             });
 
 
-                            // When SendCrash is true, null is returned and the event is not sent;
-                            // any other result, or a failure of the dialog, lets the event go
-                            // through.
-                            if (action.SendCrash)
+                            // When the user declines, null is returned and the event is not
+                            // sent; a choice to send, or a failure of the dialog, lets the event
+                            // go through.
+                            if (!action.SendCrash)
                                 return null;
                         }
                         catch

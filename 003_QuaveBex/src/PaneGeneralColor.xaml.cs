@@ -4,8 +4,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using analytics;
-using insights;
+using QuaveBex.analytics;
+using QuaveBex.insights;
 
 namespace QuaveBex;
 

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using Luxafor;
 
 namespace QuaveBex
 {
