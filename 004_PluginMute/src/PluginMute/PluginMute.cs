@@ -8,7 +8,7 @@ namespace PluginMute
 {
     public class PluginMute : IPlugin
     {
-        private MutePanel _panel;
+        private UI.MutePanel _panel;
         public string Name => "Mute Button";
         public event EventHandler LightChanged;
         public event EventHandler PatternPlayed;
@@ -35,7 +35,7 @@ namespace PluginMute
         /// </summary>
         public bool Load(PluginSettings settings)
         {
-            _panel = new MutePanel();
+            _panel = new UI.MutePanel();
             return true;
         }
 
