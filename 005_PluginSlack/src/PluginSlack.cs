@@ -1,5 +1,3 @@
-namespace PluginSlack;
-
 using System;
 using System.Windows;
 using System.Windows.Media;
@@ -14,6 +12,8 @@ using PluginSlack.Messages;
 using PluginSlack.UI;
 using PluginSlack.Utils;
 using PluginSlack.ViewModels;
+
+namespace PluginSlack;
 
 /// <summary>
 /// Alvonix App plugin that connects to Slack.

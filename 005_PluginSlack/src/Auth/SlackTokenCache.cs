@@ -267,9 +267,10 @@ public partial class SlackTokenCache : ObservableRecipient,
     }
 
     private void ClearToken() {
-        // File.Delete does not throw when the file is absent, so sign-out also works with no cache
-        // on disk.
-        File.Delete(Path.Combine(ApplicationDataPath, CacheFileName));
+        // File.Delete throws when the folder is absent, so sign-out with no cache on disk skips it.
+        if (File.Exists(Path.Combine(ApplicationDataPath, CacheFileName))) {
+            File.Delete(Path.Combine(ApplicationDataPath, CacheFileName));
+        }
 
         if (_token.IsNone) {
             return; // No need to signal.

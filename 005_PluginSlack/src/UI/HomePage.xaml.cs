@@ -3,7 +3,7 @@ namespace PluginSlack.UI;
 public partial class HomePage
 {
     /// <summary>
-    /// The code-behind only loads the XAML, which declares no content.
+    /// The code-behind only loads the XAML.
     /// </summary>
     public HomePage()
     {

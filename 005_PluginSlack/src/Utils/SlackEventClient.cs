@@ -206,7 +206,7 @@ public class SlackEventClient : ObservableRecipient,
 
                 // The protobuf presence name must match an InsightsStatus name; an unknown
                 // presence sends nothing.
-                var insightsStatus = InsightsStatus.FromName(presenceRequest.Presence.ToString());
+                InsightsStatus.TryFromName(presenceRequest.Presence.ToString(), out var insightsStatus);
                 if (insightsStatus == null)
                 {
                     return;

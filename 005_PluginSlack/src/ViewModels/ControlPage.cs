@@ -1,5 +1,3 @@
-namespace PluginSlack.ViewModels;
-
 using System;
 using System.Diagnostics;
 using System.Windows;
@@ -18,6 +16,8 @@ using PluginSlack.Messages;
 using PluginSlack.Models;
 using PluginSlack.Resources;
 using PluginSlack.Utils;
+
+namespace PluginSlack.ViewModels;
 
 /// <summary>
 /// Viewmodel for a page that contains settings for plugin-slack.

@@ -1,5 +1,3 @@
-namespace PluginSlack.ViewModels;
-
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
@@ -9,6 +7,8 @@ using Analytics = QuaveBex.analytics.AnalyticsClient;
 using System.Windows;
 using System.Windows.Threading;
 using QuaveBex.utils;
+
+namespace PluginSlack.ViewModels;
 
 /// <summary>
 /// Viewmodel for a "home" page that is displayed to users
@@ -31,6 +31,7 @@ public partial class HomePage : ObservableRecipient, IRecipient<SlackAuthStateCh
     /// progress.
     /// </summary>
     [NotifyCanExecuteChangedFor(nameof(SignInCommand))]
+    [NotifyCanExecuteChangedFor(nameof(SignOutCommand))]
     [ObservableProperty]
     private bool _isAuthenticating;
 

@@ -1,0 +1,8 @@
+using PluginSlack.Models;
+
+namespace PluginSlack.Messages;
+
+public class CurrentStatusChanged(SlackStatus status)
+{
+    public SlackStatus Status { get; } = status;
+}

@@ -1,0 +1,3 @@
+namespace PluginSlack.Messages;
+
+public class RequestReauthentication();

@@ -1,0 +1,6 @@
+namespace PluginSlack.Messages;
+
+public class SlackAuthStateChanged(bool authenticated)
+{
+    public bool Authenticated { get; } = authenticated;
+}

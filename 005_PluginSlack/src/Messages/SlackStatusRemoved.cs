@@ -1,0 +1,7 @@
+namespace PluginSlack.Messages;
+
+public class SlackStatusRemoved(string text, string emojiUnicode)
+{
+    public string Text { get; } = text;
+    public string EmojiUnicode { get; } = emojiUnicode;
+}
