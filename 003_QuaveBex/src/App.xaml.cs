@@ -230,6 +230,7 @@ namespace QuaveBex
                     configModel.SessionLengths.Add(sessionLength);
                     if (configModel.SessionLengths.Count > 5)
                         configModel.SessionLengths.RemoveAt(0);
+                    ConfigManager.Instance.SaveConfig();
 
                     // Split up the session, so it clusters more
                     var sessionMinutes = sessionLength / 60;
@@ -278,6 +279,7 @@ namespace QuaveBex
                     configModel.SessionLengths.Add(sessionLength);
                     if (configModel.SessionLengths.Count > 5)
                         configModel.SessionLengths.RemoveAt(0);
+                    ConfigManager.Instance.SaveConfig();
 
                     // Split up the session, so it clusters more
                     var sessionMinutes = sessionLength / 60;
