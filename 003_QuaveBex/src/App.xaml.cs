@@ -218,6 +218,9 @@ namespace QuaveBex
             Log.CloseAndFlush();
             try
             {
+                // The plugins are unloaded first, so none drives the light while the program ends.
+                mainForm?.PageGeneral.Plugins.UnloadPlugins();
+
                 // Cast to whole seconds; sessions of 10 seconds or less are not recorded or sent.
                 var sessionLength = (int) DateTimeOffset.Now.Subtract(_currentSessionStart).TotalSeconds;
                 // Trim it to only save sessions longer than 10 seconds.

@@ -143,6 +143,10 @@ public partial class MainWindow : IRecipient<BusyTagBridge.Messages.DeviceStatus
 
         PageGeneral.LoadPlugins();
         PageNotifications.LoadPlugins();
+
+        // A window started minimized never loads, so the tray menus are filled here too.
+        RefreshFeaturesMenu();
+        RefreshNotificationsMenu();
     }
 
     private void LoadPages()

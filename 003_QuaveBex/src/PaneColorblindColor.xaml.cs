@@ -126,6 +126,17 @@ public partial class PaneColorblindColor : UserControl
 
 
     /// <summary>
+    /// Reports the selected toggle's presence.
+    /// </summary>
+    public void SetCurrentPresence()
+    {
+        if (FActiveColorEllipse is SelectableLight selected)
+        {
+            insights.InsightsClient.Instance.SetPresence(selected.Status);
+        }
+    }
+
+    /// <summary>
     /// Makes the sender the active toggle and returns the colour it sends, falling back to its fill
     /// colour when it has no send brush. The sender must be a SelectableLight, because the cast
     /// throws otherwise.

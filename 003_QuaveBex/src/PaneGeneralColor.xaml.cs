@@ -261,6 +261,35 @@ public partial class PaneGeneralColor : UserControl
         _analyticsReady = true;
     }
 
+    /// <summary>
+    /// Without a colour, reports the selected toggle's presence. With a colour, selects the toggle
+    /// that sends it, as a click would; a colour no toggle sends is set on the light directly.
+    /// </summary>
+    public void SetCurrentPresence(Microsoft.Maui.Graphics.Color? color)
+    {
+        if (color == null)
+        {
+            if (FActiveColorEllipse is SelectableLight selected)
+            {
+                InsightsClient.Instance.SetPresence(selected.Status);
+            }
+
+            return;
+        }
+
+        var col = color.ToMediaColor();
+        foreach (SelectableLight light in wrapPanelLights.GetChildrenOfType<SelectableLight>())
+        {
+            if (light.SendBrush != null && ((SolidColorBrush)light.SendBrush).Color == col)
+            {
+                SelectableLight_WasSelected(light, EventArgs.Empty);
+                return;
+            }
+        }
+
+        LuxLight.SetSolidColor(col, true, false);
+    }
+
 
     private void SetSelectedSelectableLight(SelectableLight newSelection)
     {

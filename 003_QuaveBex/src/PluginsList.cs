@@ -59,12 +59,12 @@ namespace QuaveBex
                 }
                 else
                 {
-                    // A plugin that fails to load is unhooked, but the RegisterShortcut handler
-                    // stays attached.
+                    // A plugin that fails to load is unhooked from all its events.
                     plugin.LightChanged -= OnPluginLightChanged;
                     plugin.PatternPlayed -= OnPluginPatternPlayed;
                     plugin.SpecialCommandExecuted -= OnPluginSpecialCommand;
                     plugin.SettingsChanged -= OnPluginSettingsChanged;
+                    plugin.RegisterShortcut -= OnPluginRegisterShortcut;
                 }
 
             }

@@ -9,5 +9,14 @@ namespace HandyControl.Controls
 {
     public class NotifyIcon : H.NotifyIcon.TaskbarIcon
     {
+        /// <summary>
+        /// The icon is created once the XAML has set it up rather than when its window loads, since
+        /// a window started hidden in the tray never loads.
+        /// </summary>
+        protected override void OnInitialized(EventArgs e)
+        {
+            base.OnInitialized(e);
+            ForceCreate(false);
+        }
     }
 }
