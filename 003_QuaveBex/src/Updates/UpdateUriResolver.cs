@@ -39,9 +39,14 @@ public class UpdateUriResolver
         .BuildServiceProvider()
         .GetRequiredService<IHttpClientFactory>();
 
-    private const string ApiBaseUrl = "https://api.devicevendor.example/versioning/api/YOUR_APP_ID";
-    private const string DownloadBaseUrl = "https://api.devicevendor.example/versioning/download/YOUR_APP_ID";
-    private const string LatestEndpoint = "https://api.devicevendor.example/versioning/api/YOUR_APP_ID/latest";
+    /// <summary>
+    /// The versioning server, from the setting QUAVEBEX_UPDATE_API_URL; read when the resolver is
+    /// created.
+    /// </summary>
+    private readonly string _serverUrl = Environment.GetEnvironmentVariable("QUAVEBEX_UPDATE_API_URL") ?? "https://api.devicevendor.example";
+    private string ApiBaseUrl => $"{_serverUrl}/versioning/api/YOUR_APP_ID";
+    private string DownloadBaseUrl => $"{_serverUrl}/versioning/download/YOUR_APP_ID";
+    private string LatestEndpoint => $"{_serverUrl}/versioning/api/YOUR_APP_ID/latest";
     private const string AppCastEndpoint = "/appcast.xml";
 
     private TryAsync<Version> FetchLatestVersion() => async () =>
