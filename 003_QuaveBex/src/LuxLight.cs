@@ -14,10 +14,10 @@ internal static class LuxLight
     public static Color CurrentColorSolid = LuxSettings.DefaultSelectedColor;
     public static Color LastColorSolid = LuxSettings.DefaultSelectedColor;
     /// <summary>
-    /// Brightness is read once from config at type initialisation; later changes go through the
-    /// Brightness property.
+    /// Brightness is read once from the saved settings at type initialisation; later changes go
+    /// through the Brightness property.
     /// </summary>
-    static double FBrightness = QuaveBex.utils.ConfigManager.Instance.ConfigModel.AppSettings.Brightness;
+    static double FBrightness = LuxSettings.Brightness;
     public static event ColorEventHandler? OnLightSet;
 
     static MainWindow? MainForm

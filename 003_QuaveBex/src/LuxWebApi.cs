@@ -49,8 +49,8 @@ namespace QuaveBex
                         var err = "Error while subscribing. Please try again later or contact our support at support@vendor.example";
                         // Only when "errors" is a non-empty array does the first entry's title
                         // replace the generic message.
-                        bool hasErrors = js["errors"] is System.Array;
-                        if (hasErrors && js["errors"].Length > 0)
+                        bool hasErrors = js["errors"] is Newtonsoft.Json.Linq.JArray;
+                        if (hasErrors && js["errors"].Count > 0)
                         {
                             err = js["errors"][0]["title"];
                         }

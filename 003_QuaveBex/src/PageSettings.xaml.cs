@@ -581,7 +581,7 @@ public partial class PageSettings
     // Device is an option; when no device is present, the send counts as a failure and the error
     // text is shown.
     var success = await BusyTagAdapter.Instance.Device.MatchAsync(
-      device => DeviceStateManager.SendDefaultFile(device, SelectedBusytagItem.ImageName.Value + ".png"),
+      device => DeviceStateManager.SendDefaultFile(device, SelectedBusytagItem.ImageName.Value + ".png", false, CancellationToken.None),
       () => Task.FromResult(false));
 
     Log.Debug("SendDefaultBusytagImage success: {Success}", success);
@@ -641,6 +641,8 @@ public partial class PageSettings
         return;
       }
 
+      // The size check read the header; the copy starts from the beginning again.
+      stream.Position = 0;
       var copyResult = BusyTagImages.CopyImageFromStream(stream, SelectedBusytagItem.ImageName,
         System.IO.Path.GetExtension(dialog.FileName));
       // A null byte count means the copy failed. The size limit is checked only after the file has
@@ -661,7 +663,7 @@ public partial class PageSettings
 
       var deviceSuccess =
         await BusyTagAdapter.Instance.Device.MatchAsync(
-          device => DeviceStateManager.SendFile(device, copyResult.FilePath), () => Task.FromResult(false));
+          device => DeviceStateManager.SendFile(device, copyResult.FilePath, CancellationToken.None), () => Task.FromResult(false));
 
       if (deviceSuccess)
       {

@@ -73,7 +73,7 @@ public static class BusyTagImages
     /// <summary>
     /// Returns the written length and full path, or (null, "") if writing fails.
     /// </summary>
-    public static (long? length, string fileName) CopyImageFromStream(Stream imageStream, BusyTagImageName name,
+    public static (long? Bytes, string FilePath) CopyImageFromStream(Stream imageStream, BusyTagImageName name,
         string extension)
     {
         Directory.CreateDirectory(BusyTagApplicationDataPath);

@@ -23,7 +23,7 @@ public static class BusyTagPatterns
         {
             PatternType.Police => PatternListByKey(PatternName.PoliceLights),
 
-            PatternType.Traffic => new PatternListItem("Luxafor",
+            PatternType.TrafficLights => new PatternListItem("Luxafor",
             [
                 new PatternLine(28, "FF0000", 25, 500),
                 new PatternLine(34, "FFFF00", 25, 500),

@@ -189,7 +189,7 @@ public class DeviceStateManager : ObservableRecipient
             // Subscribed just before the upload and removed in finally, so a failed attempt leaves
             // no handler attached.
             device.FileUploadProgress += onFileUploadProgress;
-            await device.SendNewFile(Path.Combine(ApplicationDataPath, "file_server.bin"));
+            await device.SendNewFile(FirmwareVersionClient.DownloadPath);
         }
         catch (OperationCanceledException)
         {

@@ -14,13 +14,15 @@ namespace QuaveBex.BusyTagBridge.Helpers;
 public static class FirmwareVersionClient
 {
     private static readonly string ApplicationDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Ralvinix\\Luxafor\\BusyTag");
-    private static readonly string DownloadPath = Path.Combine(ApplicationDataPath, BinaryName);
+    // DeviceStateManager uploads the firmware from here.
+    public static readonly string DownloadPath = Path.Combine(ApplicationDataPath, BinaryName);
     private const string BinaryName = "file_server.bin";
     
-    private const string ServerBaseUrl = "https://updates.example/versioning";
+    private static readonly string ServerBaseUrl =
+        Environment.GetEnvironmentVariable("QUAVEBEX_FIRMWARE_API_URL") ?? "https://updates.example/versioning";
     private const string ProductId = "YOUR_PRODUCT_ID";
-    private const string LatestEndpoint = $"{ServerBaseUrl}/api/{ProductId}/latest";
-    private const string DownloadEndpoint = $"{ServerBaseUrl}/download/{ProductId}";
+    private static readonly string LatestEndpoint = $"{ServerBaseUrl}/api/{ProductId}/latest";
+    private static readonly string DownloadEndpoint = $"{ServerBaseUrl}/download/{ProductId}";
 
     private static readonly IHttpClientFactory HttpClientFactory = new ServiceCollection().AddHttpClient().BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
     private static readonly JsonSerializerSettings SerializerSettings = new() { ContractResolver = new CamelCasePropertyNamesContractResolver() };
