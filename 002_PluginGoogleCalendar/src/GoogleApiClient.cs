@@ -61,7 +61,9 @@ public class GoogleApiClient : ObservableRecipient,
 		_calendarService = new CalendarService(new BaseClientService.Initializer()
 		{
 			HttpClientInitializer = credential,
-			ApplicationName = ApplicationName
+			ApplicationName = ApplicationName,
+			// Unset keeps the service's own address.
+			BaseUri = Environment.GetEnvironmentVariable("QUAVEBEX_GOOGLE_API_URL"),
 		});
 	}
 

@@ -11,6 +11,7 @@ using PluginGoogleCalendar.Auth;
 using PluginGoogleCalendar.Messages;
 using Serilog;
 using PluginGoogleCalendar.Models;
+using PluginGoogleCalendar.Utils;
 using System.Net.WebSockets;
 using Newtonsoft.Json.Linq;
 using Websocket.Client;
@@ -35,8 +36,9 @@ public class GoogleEventClient : ObservableRecipient,
 	/// The access token is read synchronously inside the socket factory. With no token the factory
 	/// throws, so no connection opens without credentials.
 	/// </summary>
-	private const string ServerBaseUrl = "wss://calendar-sync.example";
-	private const string WebsocketEndpoint = ServerBaseUrl + "/google/api/v1/ws";
+	private static readonly string ServerBaseUrl =
+		Environment.GetEnvironmentVariable("QUAVEBEX_CALENDAR_SYNC_URL") ?? "wss://calendar-sync.example";
+	private static readonly string WebsocketEndpoint = ServerBaseUrl + "/google/api/v1/ws";
 	private readonly UserAuthorization _auth;
 	private readonly WebsocketClient _client;
 	private readonly Timer _keepaliveTimer;

@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using PluginGoogleCalendar.Messages;
 using PluginGoogleCalendar.Models;
 using PluginGoogleCalendar.ViewModel;
-using PluginGoogleCalendar.ViewModel.Controls;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -156,9 +156,10 @@ public class CombinedCache :
         var newEventIds = new HashSet<string>(
             events.Select(e => e.Id));
         
-        // The month window is monthDate up to the start of its last day; monthDate is expected to
-        // be the first of the month for the window to cover the whole month.
-        var lastOfMonth = monthDate.LastDayOfMonth();
+        // The month window is monthDate up to the end of its last day, as GoogleApiClient fetches
+        // it; monthDate is expected to be the first of the month for the window to cover the whole
+        // month.
+        var lastOfMonth = monthDate.LastDayOfMonth().EndOfDay();
         // Cached events overlapping the month that the new list no longer contains are treated as
         // deleted.
         foreach (var calendarEventId in 
@@ -217,7 +218,7 @@ public class CombinedCache :
             return [];
         }
 
-        var lastOfMonth = monthDate.LastDayOfMonth();
+        var lastOfMonth = monthDate.LastDayOfMonth().EndOfDay();
         // On a miss, the month is rebuilt from persisted events using the same overlap test as
         // SetEventsByMonth, then memoised.
         var events = calendar.Events.Values

@@ -41,7 +41,7 @@ public static class DateTimeExtensions
     /// Inclusive of both end dates, by calendar day; yields nothing when start falls on a later
     /// date than end.
     /// </summary>
-    public static IEnumerable<DateTime> AllDatesBetween(DateTime start, DateTime end)
+    public static IEnumerable<DateTime> AllDatesBetween(this DateTime start, DateTime end)
     {
         var startDate = start.Date;
         var endDate = end.Date;

@@ -120,7 +120,7 @@ namespace PluginGoogleCalendar.Utils
             }
             // The next event is the one right after the current one in sort order. It may start
             // before the current one ends.
-            _nextEvent = _currentEvent == null ? events[0] : events[events.IndexOf(_currentEvent) + 1];
+            _nextEvent = _currentEvent == null ? events[0] : events.ElementAtOrDefault(events.IndexOf(_currentEvent) + 1);
         }
 
         private void ScheduleNextEvent(Option<DateTime> colorChange, Option<(DateTime when, int patternId)> reminder)
@@ -278,7 +278,7 @@ namespace PluginGoogleCalendar.Utils
             // palette.
             return calendarEvent.ColorType switch
             {
-                ColorType.User => EventColor.FromColorId(calendarEvent.ColorId).Color,
+                ColorType.Event => EventColor.FromColorId(calendarEvent.ColorId).Color,
                 _ => CalendarColor.FromColorId(calendarEvent.ColorId).Color,
             };
         }
@@ -290,12 +290,16 @@ namespace PluginGoogleCalendar.Utils
 
         public void Receive(PluginStateChangedMessage message)
         {
-            // Stopping only cancels the pending timer. Nothing is rescheduled until another
-            // message arrives.
+            // Stopping cancels the pending timer. Running again recomputes, so the light and the
+            // timer are fresh after a restart.
             if (message.Running == false)
             {
                 _tokenSource.Cancel();
                 _tokenSource = new CancellationTokenSource();
+            }
+            else
+            {
+                RequestRefresh();
             }
         }
 

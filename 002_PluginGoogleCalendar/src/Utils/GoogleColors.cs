@@ -6,7 +6,7 @@ namespace PluginGoogleCalendar.Utils
     /// <summary>
     /// Fixed palette of 24 colours plus colour helpers.
     /// </summary>
-    internal static class GoogleColors
+    public static class GoogleColors
     {
         public static readonly List<Color> Colors;
         static GoogleColors()

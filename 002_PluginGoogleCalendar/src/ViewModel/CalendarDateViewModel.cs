@@ -63,6 +63,20 @@ public partial class CalendarDateViewModel : SelectableViewModel, IRecipient<Pro
             .Select(e => new EventViewModel(e));
     }
 
+    /// <summary>
+    /// Marks this day as the selected one, or as lying in the selected day's week.
+    /// </summary>
+    public void UpdateSelected(DateTime selectedDate)
+    {
+        IsSelected = Date.EqualsWithinDate(selectedDate);
+        IsSelectedWeek = Date.FirstDayInWeek() == selectedDate.FirstDayInWeek();
+    }
+
+    public void UpdateBadges(IEnumerable<CalendarEvent> events)
+    {
+        Badges = FilterAndTransformEvents(events, Date.Date.AddDays(1)).ToList();
+    }
+
     partial void OnBadgesChanged(List<EventViewModel> value)
     {
         UpdateShownBadges(value);

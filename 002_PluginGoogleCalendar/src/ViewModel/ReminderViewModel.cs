@@ -41,7 +41,7 @@ public partial class ReminderViewModel : ObservableRecipient
         {
             _value = reminder.Value.ToString();
             _unit = SmartEnum<ReminderUnit, string>.FromValue(reminder.Unit);
-            _pattern = Patterns.GetPatternById(reminder.PatternId);
+            _pattern = Patterns.GetPatternById(reminder.PatternId) ?? throw new KeyNotFoundException();
         }
         catch
         {
