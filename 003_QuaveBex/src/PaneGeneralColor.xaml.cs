@@ -263,7 +263,7 @@ public partial class PaneGeneralColor : UserControl
 
     /// <summary>
     /// Without a colour, reports the selected toggle's presence. With a colour, selects the toggle
-    /// that sends it, as a click would; a colour no toggle sends is set on the light directly.
+    /// that sends it, as a click would.
     /// </summary>
     public void SetCurrentPresence(Microsoft.Maui.Graphics.Color? color)
     {
@@ -286,8 +286,6 @@ public partial class PaneGeneralColor : UserControl
                 return;
             }
         }
-
-        LuxLight.SetSolidColor(col, true, false);
     }
 
 
