@@ -49,7 +49,7 @@ namespace LuxaforSharp
     }
 
     /// <summary>A connected USB light. Every command returns whether the device took it.</summary>
-    public interface IDevice : IDisposable
+    public interface IDevice
     {
         string Path { get; }
         DeviceKind Kind { get; }
