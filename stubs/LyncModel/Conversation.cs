@@ -14,8 +14,7 @@ namespace Microsoft.Lync.Model.Conversation
     /// </summary>
     public enum ModalityState
     {
-        Disconnected = 0,
-        Connected
+        Disconnected = 0
     }
 
     public enum ConversationProperty
@@ -29,7 +28,7 @@ namespace Microsoft.Lync.Model.Conversation
         {
         }
 
-        public ModalityState State { get; internal set; }
+        public ModalityState State { get; }
     }
 
     public class Conversation
