@@ -160,7 +160,7 @@ namespace PluginLync
             if (FActiveColorEllipse ==  ellipseYellow)
             {
                 SetLyncStatus("yellow");
-                RaiseLyncStateChanged(System.Windows.Media.Color.FromRgb(255, 255, 0));
+                RaiseLyncStateChanged(YellowAdjusted);
                 DelayTimer();
             }
             if (this.FActiveColorEllipse == ellipseRed)
@@ -325,9 +325,10 @@ namespace PluginLync
                     }
                 }
             }
-            catch (ClientNotFoundException)
+            catch (ClientNotFoundException ex)
             {
                 lyncClient = null;
+                lbError.Text = ex.Message;
             }
             catch (System.NullReferenceException)
             {

@@ -2,7 +2,6 @@
 // serves. The SDK talks to the client program running on the desktop; that program is not here, so
 // GetClient reports that no client runs, as the SDK does then, and no client object is ever handed out.
 using System.Collections.Generic;
-using System.Threading.Tasks;
 
 namespace Microsoft.Lync.Model
 {
@@ -52,7 +51,7 @@ namespace Microsoft.Lync.Model
             throw new ClientNotFoundException("The Lync client is not running.");
         }
 
-        public ClientState State { get; private set; }
+        public ClientState State { get; }
 
         public Self Self { get; } = new Self();
 
@@ -67,22 +66,10 @@ namespace Microsoft.Lync.Model
 
         public Contact Contact { get; } = new Contact();
 
-        /// <summary>
-        /// Publishes to the own contact card; the card then reads the published values.
-        /// </summary>
         public IAsyncResult BeginPublishContactInformation(IDictionary<PublishableContactInformationType, object> values,
             AsyncCallback callback, object state)
         {
-            foreach (var pair in values)
-            {
-                if (pair.Key == PublishableContactInformationType.Availability)
-                {
-                    Contact.Information[ContactInformationType.Availability] = (int)(ContactAvailability)pair.Value;
-                }
-            }
-            IAsyncResult result = Task.FromResult(state);
-            callback?.Invoke(result);
-            return result;
+            throw new ClientNotFoundException("The Lync client is not running.");
         }
     }
 
@@ -92,12 +79,9 @@ namespace Microsoft.Lync.Model
         {
         }
 
-        internal Dictionary<ContactInformationType, object> Information { get; } = new Dictionary<ContactInformationType, object>();
-
         public object GetContactInformation(ContactInformationType type)
         {
-            Information.TryGetValue(type, out var value);
-            return value;
+            throw new ClientNotFoundException("The Lync client is not running.");
         }
     }
 }
