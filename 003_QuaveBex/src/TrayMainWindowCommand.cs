@@ -121,6 +121,9 @@ namespace QuaveBex
         public override void Execute(object parameter)
         {
             MainForm.Toolbar.SelectTabButton(MainForm.Toolbar.btnNotifications);
+            // From the tray the window is usually hidden, so it is shown on that tab.
+            MainForm.Show();
+            MainForm.Activate();
         }
     }
 
