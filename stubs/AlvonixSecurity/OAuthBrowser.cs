@@ -31,7 +31,6 @@ public class OAuthBrowser(string title) : IBrowser
             webView.Dispose();
             completion.TrySetResult(new BrowserResult { ResultType = BrowserResultType.UserCancel, Error = "The sign-in window was closed." });
         };
-        cancellationToken.Register(() => window.Dispatcher.Invoke(window.Close));
 
         webView.Source = new Uri(options.StartUrl);
         window.Show();

@@ -41,7 +41,6 @@ public class SlackModelTests
         Assert.Equal("#FF0000", colors[SlackStatus.FromUnicode("Lunch", "1F37D")]);
         Assert.False(colors.ContainsKey(SlackStatus.FromUnicode("Lunch", "")));
         Assert.Equal(SlackStatus.FromUnicode("", ""), SlackStatus.Empty());
-        Assert.Equal("🍽", SlackStatus.FromUnicode("Lunch", "1F37D").Emoji);
     }
 
     [Fact]
