@@ -1,12 +1,12 @@
 // Stand-in for NetSparkleUpdater's ReleaseNotesGrabber (the NetSparkleUpdater library is served by
-// no registry): downloads the release notes of appcast items over HTTP.
+// no registry): downloads the release notes of appcast items over HTTP; the program's own
+// grabber builds the page.
 using System.Net.Http;
-using System.Text;
 using NetSparkleUpdater.Interfaces;
 
 namespace NetSparkleUpdater;
 
-public class ReleaseNotesGrabber
+public abstract class ReleaseNotesGrabber
 {
     private static readonly HttpClient Client = new();
 
@@ -23,19 +23,10 @@ public class ReleaseNotesGrabber
     public string DateFormat { get; set; } = "D";
     public List<string> MarkdownExtensions { get; } = [".md", ".mkdn", ".mkd", ".markdown"];
 
-    /// <summary>The notes of every item, one after another.</summary>
-    public virtual async Task<string> DownloadAllReleaseNotes(List<AppCastItem> items, AppCastItem latestVersion, CancellationToken cancellationToken)
-    {
-        var builder = new StringBuilder();
-        foreach (var item in items)
-        {
-            builder.Append(await GetReleaseNotes(item, cancellationToken));
-        }
-        return builder.ToString();
-    }
+    /// <summary>The page of release notes; the program's own grabber builds it.</summary>
+    public abstract Task<string> DownloadAllReleaseNotes(List<AppCastItem> items, AppCastItem latestVersion, CancellationToken cancellationToken);
 
-    protected virtual async Task<string?> GetReleaseNotes(AppCastItem item, CancellationToken cancellationToken) =>
-        string.IsNullOrWhiteSpace(item.ReleaseNotesLink) ? null : await DownloadReleaseNotes(item.ReleaseNotesLink, cancellationToken);
+    protected abstract Task<string?> GetReleaseNotes(AppCastItem item, CancellationToken cancellationToken);
 
     /// <summary>The text at the link, or "" when it cannot be fetched.</summary>
     protected async Task<string> DownloadReleaseNotes(string link, CancellationToken cancellationToken)

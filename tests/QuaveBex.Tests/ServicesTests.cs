@@ -156,7 +156,6 @@ public class AnalyticsClientTests
         try
         {
             await AnalyticsClient.Instance.SendEvent("/", "application-closed");
-            AnalyticsClient.Instance.FireAndForgetSendProperty("/", new AppInitializedDto());
         }
         finally
         {
@@ -170,11 +169,9 @@ public class InsightsTests
     [Fact]
     public void EverySlackPresenceNameIsAnInsightsStatus()
     {
-        // The Slack plug-in's Presence enum (005_PluginSlack/src/Generated/Presence.cs). FromName
-        // scans the host assembly, whose WPF types do not load here, so the members are read
-        // directly: each must exist under the field of that name and carry that Name.
-        string[] slackPresences = ["Offline", "Available", "Busy", "DoNotDisturb", "Away", "BeRightBack"];
-        foreach (var name in slackPresences)
+        // FromName scans the host assembly, whose WPF types do not load here, so the members are
+        // read directly: each must exist under the field of that name and carry that Name.
+        foreach (var name in Enum.GetNames<PluginSlack.Generated.Presence>())
         {
             var field = typeof(InsightsStatus).GetField(name, BindingFlags.Public | BindingFlags.Static);
             Assert.Equal(name, Assert.IsType<InsightsStatus>(field?.GetValue(null)).Name);

@@ -58,9 +58,13 @@ public class Auth0TokenCache
             return;
 
         string json;
+        CachedAuthTokens? tokens;
         try
         {
             json = EncryptionUtils.ReadFromDisk(CacheFileName, ApplicationDataPath);
+            // A file that decrypts but lacks a required field (a provider that gives no refresh
+            // token saves it as null) is unreadable too, rather than stopping the program's start.
+            tokens = JsonConvert.DeserializeObject<CachedAuthTokens>(json);
         }
         catch (Exception ex)
         {
@@ -68,9 +72,6 @@ public class Auth0TokenCache
             return;
         }
         
-        // A file that decrypts but lacks a required field makes this throw out of the constructor,
-        // since only the read is guarded.
-        var tokens = JsonConvert.DeserializeObject<CachedAuthTokens>(json);
         if (tokens == null)
             return;
         Tokens = tokens;
