@@ -20,7 +20,7 @@ public class LuxControl
 {
     public static LuxControl Instance { get; } = new();
 
-    private readonly IDeviceList _deviceList = new DeviceList();
+    private readonly DeviceList _deviceList = new();
     private readonly BusyTagPatternUpdater _busyTagPatternUpdater = new();
     private DateTime _ignorePatternEndedUntil = DateTime.MinValue;
     private bool _muteButtonDown;

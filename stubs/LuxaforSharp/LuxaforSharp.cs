@@ -51,7 +51,6 @@ namespace LuxaforSharp
     /// <summary>A connected USB light. Every command returns whether the device took it.</summary>
     public interface IDevice
     {
-        string Path { get; }
         DeviceKind Kind { get; }
 
         event EventHandler? PatternEnded;
@@ -66,14 +65,9 @@ namespace LuxaforSharp
         Task<bool> SetDesktimeMode(bool enabled, bool persist);
     }
 
-    public interface IDeviceList : IEnumerable<IDevice>
-    {
-        void Scan();
-    }
-
     /// <summary>The connected lights as of the last Scan. The stand-in has no USB driver, so a
     /// scan finds no device.</summary>
-    public class DeviceList : IDeviceList
+    public class DeviceList : IEnumerable<IDevice>
     {
         private readonly List<IDevice> _devices = [];
 

@@ -128,66 +128,58 @@ public class BusyTagPatternsTests
 }
 
 /// <summary>
-/// The firmware server is a loopback HttpListener that FirmwareVersionClient reaches through
-/// QUAVEBEX_FIRMWARE_API_URL, read once when the client is first used.
+/// The firmware server: a loopback HttpListener that FirmwareVersionClient reaches through
+/// QUAVEBEX_FIRMWARE_API_URL (read once, when the client is first used), stopped after the class.
 /// </summary>
-public class FirmwareVersionClientTests : IDisposable
+public sealed class FirmwareServer : IDisposable
 {
-    private static readonly HttpListener Listener = StartServer();
-    private static int _status = 200;
-    private static byte[] _body = [];
-    private static string _lastPath = "";
+    private readonly HttpListener _listener = new();
+    public int Status = 200;
+    public byte[] Body = [];
+    public string LastPath = "";
 
-    private static HttpListener StartServer()
+    public FirmwareServer()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         var port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
-        var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
+        _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        _listener.Start();
         Environment.SetEnvironmentVariable("QUAVEBEX_FIRMWARE_API_URL", $"http://127.0.0.1:{port}/versioning");
         _ = Task.Run(async () =>
         {
-            while (listener.IsListening)
+            while (_listener.IsListening)
             {
                 HttpListenerContext context;
-                try { context = await listener.GetContextAsync(); }
+                try { context = await _listener.GetContextAsync(); }
                 catch (Exception) { return; }
-                _lastPath = context.Request.Url!.AbsolutePath;
-                context.Response.StatusCode = _status;
-                await context.Response.OutputStream.WriteAsync(_body);
+                LastPath = context.Request.Url!.AbsolutePath;
+                context.Response.StatusCode = Status;
+                await context.Response.OutputStream.WriteAsync(Body);
                 context.Response.Close();
             }
         });
-        return listener;
     }
 
-    public FirmwareVersionClientTests()
+    public void Serve(int status, string body)
     {
-        _ = Listener;
+        Status = status;
+        Body = Encoding.UTF8.GetBytes(body);
     }
 
-    public void Dispose()
-    {
-        _status = 200;
-        _body = [];
-    }
+    public void Dispose() => _listener.Stop();
+}
 
-    private static void Serve(int status, string body)
-    {
-        _status = status;
-        _body = Encoding.UTF8.GetBytes(body);
-    }
-
+public class FirmwareVersionClientTests(FirmwareServer server) : IClassFixture<FirmwareServer>
+{
     [Fact]
     public async Task LatestVersionIsReadFromTheServer()
     {
-        Serve(200, """{"message":"Successfully got latest version","version":"2.1.0"}""");
+        server.Serve(200, """{"message":"Successfully got latest version","version":"2.1.0"}""");
         var version = await FirmwareVersionClient.GetLatestFirmwareVersion(CancellationToken.None);
         Assert.Equal(new Version(2, 1, 0), version);
-        Assert.Equal("/versioning/api/YOUR_PRODUCT_ID/latest", _lastPath);
+        Assert.Equal("/versioning/api/YOUR_PRODUCT_ID/latest", server.LastPath);
     }
 
     [Theory]
@@ -196,19 +188,19 @@ public class FirmwareVersionClientTests : IDisposable
     [InlineData(200, "not json")]
     public async Task AnyOtherAnswerGivesNoVersion(int status, string body)
     {
-        Serve(status, body);
+        server.Serve(status, body);
         Assert.Null(await FirmwareVersionClient.GetLatestFirmwareVersion(CancellationToken.None));
     }
 
     [Fact]
     public async Task FirmwareIsDownloadedToThePathTheDeviceUploadsFrom()
     {
-        Serve(200, "firmware-bytes");
+        server.Serve(200, "firmware-bytes");
         Assert.True(await FirmwareVersionClient.DownloadFirmware(new Version(2, 1, 0), CancellationToken.None));
-        Assert.Equal("/versioning/download/YOUR_PRODUCT_ID/2.1.0/file_server.bin", _lastPath);
+        Assert.Equal("/versioning/download/YOUR_PRODUCT_ID/2.1.0/file_server.bin", server.LastPath);
         Assert.Equal("firmware-bytes", await File.ReadAllTextAsync(FirmwareVersionClient.DownloadPath));
 
-        Serve(404, "");
+        server.Serve(404, "");
         Assert.False(await FirmwareVersionClient.DownloadFirmware(new Version(2, 1, 0), CancellationToken.None));
     }
 }

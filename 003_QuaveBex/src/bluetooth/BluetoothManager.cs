@@ -23,7 +23,8 @@ public class BluetoothManager
     private static readonly Guid LightService = new("6c757801-0000-4000-8000-000000000000");
     private static readonly Guid LightCharacteristic = new("6c757802-0000-4000-8000-000000000000");
 
-    // First byte of each command written to the light.
+    // First byte of each command written to the light: a placeholder layout, since the code names
+    // no protocol for the light.
     private const byte CommandColor = 1;
     private const byte CommandBlink = 2;
     private const byte CommandWave = 3;
