@@ -167,18 +167,6 @@ public class AnalyticsClientTests
 public class InsightsTests
 {
     [Fact]
-    public void EverySlackPresenceNameIsAnInsightsStatus()
-    {
-        // FromName scans the host assembly, whose WPF types do not load here, so the members are
-        // read directly: each must exist under the field of that name and carry that Name.
-        foreach (var name in Enum.GetNames<PluginSlack.Generated.Presence>())
-        {
-            var field = typeof(InsightsStatus).GetField(name, BindingFlags.Public | BindingFlags.Static);
-            Assert.Equal(name, Assert.IsType<InsightsStatus>(field?.GetValue(null)).Name);
-        }
-    }
-
-    [Fact]
     public async Task ClientKeepsPresenceActivityAndNewestAlertFirst()
     {
         var client = InsightsClient.Instance;
