@@ -42,8 +42,8 @@ public class LuxControl
         SignalAdapter.InstanceAsync.IsCompletedSuccessfully ? SignalAdapter.InstanceAsync.Result : null;
 
     /// <summary>
-    /// Scans the USB lights, raising DeviceChanged when the set changed, and lets the BusyTag
-    /// adapter look for its tag.
+    /// Scans the USB lights, raising DeviceChanged when the set changed and sending the current
+    /// light when lights were added, and lets the BusyTag adapter look for its tag.
     /// </summary>
     public void Scan()
     {
@@ -51,6 +51,7 @@ public class LuxControl
         _deviceList.Scan();
         List<IDevice> found = _deviceList.ToList();
         if (found.SequenceEqual(ConnectedDevices)) return;
+        bool added = found.Except(ConnectedDevices).Any();
         foreach (IDevice device in found.Except(ConnectedDevices))
         {
             device.PatternEnded += OnDevicePatternEnded;
@@ -67,6 +68,11 @@ public class LuxControl
         }
         ConnectedDevices = found;
         DeviceChanged?.Invoke();
+        if (added)
+        {
+            // A light found after the colour was set gets the current light.
+            LuxLight.LightToDevice(affectBusyTag: false);
+        }
     }
 
     private void OnDevicePatternEnded(object? sender, EventArgs e)

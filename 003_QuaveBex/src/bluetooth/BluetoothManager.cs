@@ -97,6 +97,7 @@ public class BluetoothManager
             item.Light = await device.Gatt.GetCharacteristicAsync(LightService, LightCharacteristic);
             device.GattServerDisconnected += (_, _) => OnUiThread(() => ConnectedDevices.Remove(item));
             OnUiThread(() => ConnectedDevices.Add(item));
+            LuxLight.LightToDevice(affectBusyTag: false);
 
             GattCharacteristic? battery = await device.Gatt.GetCharacteristicAsync(BatteryService, BatteryLevelCharacteristic);
             if (battery != null)
