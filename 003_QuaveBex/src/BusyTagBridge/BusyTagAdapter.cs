@@ -158,7 +158,7 @@ public class BusyTagAdapter : IRecipient<UpdateStateMessage>
             if (imageName != null)
             {
                 var gifName = imageName.Value + ".gif";
-                await device.ShowPictureAsync(device.FileExistsInDeviceStorage(gifName) ? gifName : imageName.Value + ".png");
+                await device.ShowPictureAsync(device.FileExistsInDeviceStorage(gifName) ? gifName : imageName.Value + ".png").ConfigureAwait(false);
             }
             await device.SendRgbColorAsync(color.R, color.G, color.B);
             return true;

@@ -162,7 +162,7 @@ public class BluetoothManager
             if (device.Light == null) continue;
             try
             {
-                await device.Light.WriteValueWithoutResponseAsync(command);
+                await device.Light.WriteValueWithoutResponseAsync(command).ConfigureAwait(false);
                 taken = true;
             }
             catch (Exception e)

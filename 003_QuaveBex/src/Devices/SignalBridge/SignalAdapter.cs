@@ -81,7 +81,7 @@ public class SignalAdapter
         {
             try
             {
-                taken |= await _client.SetColorAsync(device.Id, color.R, color.G, color.B);
+                taken |= await _client.SetColorAsync(device.Id, color.R, color.G, color.B).ConfigureAwait(false);
             }
             catch (Exception e)
             {
