@@ -57,6 +57,11 @@ public partial class PageGeneral : UserControl
 
             _activePlugin = value;
             Plugins.ActivePlugin = value as PluginViewItem;
+            if (value == liSolidColor || value == liColorblindColor)
+            {
+                // The light leaves a plug-in's colour for the pane's own selection.
+                LuxLight.RestoreSolidColorToDevice();
+            }
             lstFeatures.SelectedItem = value;
 
             PaneColor.Visibility = value is PluginViewItem || value == liColorblindColor ? Visibility.Collapsed : Visibility.Visible;

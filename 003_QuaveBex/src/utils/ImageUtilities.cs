@@ -287,7 +287,7 @@ public class IncomingWebhooks
             BrightnessChanged?.Invoke(this, brightness);
             LuxSettings.Brightness = brightness;
             LuxLight.Brightness = brightness;
-            LuxLight.SetSolidColor(LuxLight.CurrentColorSolid);
+            LuxLight.SetSolidColor(LuxLight.CurrentColorSolid, true, true);
         });
         return true;
     }
@@ -319,7 +319,7 @@ public class IncomingWebhooks
             BrightnessChanged?.Invoke(this, brightness);
             LuxSettings.Brightness = brightness;
             LuxLight.Brightness = brightness;
-            LuxLight.SetSolidColor(LuxLight.CurrentColorSolid);
+            LuxLight.SetSolidColor(LuxLight.CurrentColorSolid, true, true);
         });
         return true;
     }
@@ -350,7 +350,7 @@ public class IncomingWebhooks
             BrightnessChanged?.Invoke(this, brightness);
             LuxSettings.Brightness = brightness;
             LuxLight.Brightness = brightness;
-            LuxLight.SetSolidColor(LuxLight.CurrentColorSolid);
+            LuxLight.SetSolidColor(LuxLight.CurrentColorSolid, true, true);
         });
         return true;
     }
