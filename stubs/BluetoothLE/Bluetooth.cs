@@ -18,7 +18,7 @@ namespace InTheHand.Bluetooth
         {
             Id = id;
             Name = name;
-            Gatt = new RemoteGattServer(this);
+            Gatt = new RemoteGattServer();
         }
 
         public string Id { get; }
@@ -29,25 +29,18 @@ namespace InTheHand.Bluetooth
 
         /// <summary>A device seen before, by its id; null when it is not in range.</summary>
         public static Task<BluetoothDevice?> FromIdAsync(string id) => Task.FromResult<BluetoothDevice?>(null);
-
-        internal void OnDisconnected() => GattServerDisconnected?.Invoke(this, EventArgs.Empty);
     }
 
     public class RemoteGattServer
     {
-        private readonly BluetoothDevice _device;
-
-        internal RemoteGattServer(BluetoothDevice device) => _device = device;
-
-        public bool IsConnected { get; private set; }
+        internal RemoteGattServer()
+        {
+        }
 
         public Task ConnectAsync() => throw new InvalidOperationException("No Bluetooth LE radio");
 
         public void Disconnect()
         {
-            if (!IsConnected) return;
-            IsConnected = false;
-            _device.OnDisconnected();
         }
 
         public Task<GattCharacteristic?> GetCharacteristicAsync(Guid service, Guid characteristic) =>

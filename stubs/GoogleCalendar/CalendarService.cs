@@ -2,7 +2,6 @@
 // serves. Built on the served Google.Apis BaseClientService and ClientServiceRequest, so the two
 // list requests make the real REST calls through the service's authorised HttpClient. Only what
 // the Google Calendar plug-in calls is here.
-using Google.Apis.Discovery;
 using Google.Apis.Services;
 
 namespace Google.Apis.Calendar.v3;

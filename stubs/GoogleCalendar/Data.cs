@@ -1,15 +1,13 @@
 // Stand-in for Google.Apis.Calendar.v3.Data: the response bodies of the calendar-list and events
 // list calls, with the JSON fields the plug-in reads.
-using Google.Apis.Requests;
 using Newtonsoft.Json;
 
 namespace Google.Apis.Calendar.v3.Data;
 
-public class CalendarList : IDirectResponseSchema
+public class CalendarList
 {
     [JsonProperty("items")] public virtual IList<CalendarListEntry> Items { get; set; } = new List<CalendarListEntry>();
     [JsonProperty("nextPageToken")] public virtual string? NextPageToken { get; set; }
-    [JsonProperty("etag")] public virtual string? ETag { get; set; }
 }
 
 public class CalendarListEntry
@@ -21,11 +19,10 @@ public class CalendarListEntry
     [JsonProperty("colorId")] public virtual string? ColorId { get; set; }
 }
 
-public class Events : IDirectResponseSchema
+public class Events
 {
     [JsonProperty("items")] public virtual IList<Event> Items { get; set; } = new List<Event>();
     [JsonProperty("nextPageToken")] public virtual string? NextPageToken { get; set; }
-    [JsonProperty("etag")] public virtual string? ETag { get; set; }
 }
 
 public class Event

@@ -44,9 +44,8 @@ namespace Microsoft.Lync.Model.Conversation
 
     public class ConversationManagerEventArgs : EventArgs
     {
-        internal ConversationManagerEventArgs(Conversation conversation)
+        internal ConversationManagerEventArgs()
         {
-            Conversation = conversation;
         }
 
         public Conversation Conversation { get; }

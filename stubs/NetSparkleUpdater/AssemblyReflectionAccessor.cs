@@ -1,5 +1,5 @@
 // Stand-in for NetSparkleUpdater's AssemblyReflectionAccessor (the NetSparkleUpdater library is
-// served by no registry): the version of the given assembly file, or of the entry assembly.
+// served by no registry): the version of the entry assembly (the program passes no assembly path).
 using System.Reflection;
 using NetSparkleUpdater.Interfaces;
 
@@ -7,7 +7,5 @@ namespace NetSparkleUpdater.AssemblyAccessors;
 
 public class AssemblyReflectionAccessor(string? assemblyPath) : IAssemblyAccessor
 {
-    public string AssemblyVersion =>
-        (assemblyPath == null ? Assembly.GetEntryAssembly()?.GetName() : AssemblyName.GetAssemblyName(assemblyPath))
-        ?.Version?.ToString() ?? "0.0.0.0";
+    public string AssemblyVersion => Assembly.GetEntryAssembly()?.GetName().Version?.ToString() ?? "0.0.0.0";
 }

@@ -6,14 +6,12 @@ public enum SecurityMode
 {
     Strict,
     UseIfPossible,
-    Unsafe,
 }
 
 /// <summary>The outcome of checking a signature.</summary>
 public enum ValidationResult
 {
     Invalid,
-    Valid,
 }
 
 /// <summary>The outcome of an update check.</summary>

@@ -19,7 +19,7 @@ public abstract class ReleaseNotesGrabber
         _signatureVerifier = signatureVerifier;
     }
 
-    public bool ChecksReleaseNotesSignature { get; set; }
+    public bool ChecksReleaseNotesSignature { get; }
     public string DateFormat { get; set; } = "D";
     public List<string> MarkdownExtensions { get; } = [".md", ".mkdn", ".mkd", ".markdown"];
 

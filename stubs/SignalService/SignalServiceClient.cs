@@ -9,8 +9,6 @@ namespace SignalService
 
     public class SignalServiceClient(HttpClient httpClient)
     {
-        public HttpClient HttpClient { get; } = httpClient;
-
         public Task<IReadOnlyList<SignalDeviceInfo>> GetDevicesAsync() =>
             Task.FromResult<IReadOnlyList<SignalDeviceInfo>>([]);
 
