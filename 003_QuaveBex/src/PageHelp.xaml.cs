@@ -1,12 +1,11 @@
-using System.Reflection;
 using System.Windows;
 using QuaveBex.utils;
 
 namespace QuaveBex;
 
 /// <summary>
-/// Shows the program's version, the dongle's signal strength (MainWindow fills RssiPanel and
-/// RssiLabel) and lets the user check for updates.
+/// Shows the dongle's signal strength (MainWindow fills RssiPanel and RssiLabel) and lets the user
+/// check for updates.
 /// </summary>
 public partial class PageHelp
 {
@@ -16,7 +15,6 @@ public partial class PageHelp
     {
         _updater = updater;
         InitializeComponent();
-        VersionLabel.Text = "Version " + (Assembly.GetExecutingAssembly().GetName().Version?.ToString() ?? "[Missing Version]");
     }
 
     private void CheckForUpdates_Click(object sender, RoutedEventArgs e) => _updater.CheckForUpdates(false).Forget();

@@ -12,9 +12,6 @@ namespace PluginSmartButton
     public class PluginSmartButton : IPlugin
     {
         private SmartButtonPanel panel;
-        /// <summary>
-        /// Created once: the pipe allows one server instance, so a later Load keeps it.
-        /// </summary>
         private PipeServer pipeServer;
         /// <summary>
         /// Black until a colour arrives, so starting before any colour turns the light off.
@@ -52,13 +49,10 @@ namespace PluginSmartButton
         public bool Load(PluginSettings settings)
         {
             panel = new SmartButtonPanel();
-            if (pipeServer == null)
-            {
-                pipeServer = new PipeServer();
-                pipeServer.ColorSet += OnColorSet;
-                pipeServer.Connected += OnConnected;
-                pipeServer.Disconnected += OnDisconnected;
-            }
+            pipeServer = new PipeServer();
+            pipeServer.ColorSet += OnColorSet;
+            pipeServer.Connected += OnConnected;
+            pipeServer.Disconnected += OnDisconnected;
             return true;
         }
 

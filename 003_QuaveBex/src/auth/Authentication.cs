@@ -81,7 +81,7 @@ public class Authentication
     }
 
     /// <summary>Exchanges the cached refresh token for new tokens.</summary>
-    public async Task<bool> RefreshAsync()
+    private async Task<bool> RefreshAsync()
     {
         if (!IsConfigured || !_tokenCache.Tokens.TryPickT0(out var tokens, out _)) return false;
         try

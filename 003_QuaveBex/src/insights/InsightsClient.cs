@@ -19,8 +19,6 @@ namespace QuaveBex.insights
     /// </summary>
     public class InsightsClient : INotifyPropertyChanged
     {
-        private const int MaxAlerts = 100;
-
         private static readonly Lazy<InsightsClient> LazyInstance = new(() => new InsightsClient());
 
         public static InsightsClient Instance => LazyInstance.Value;
@@ -67,7 +65,6 @@ namespace QuaveBex.insights
             {
                 var alerts = new List<string>(_alerts.Count + 1) { $"{DateTime.Now:T}  {integration}: {alert}" };
                 alerts.AddRange(_alerts);
-                if (alerts.Count > MaxAlerts) alerts.RemoveAt(alerts.Count - 1);
                 _alerts = alerts;
             }
             OnPropertyChanged(nameof(Alerts));

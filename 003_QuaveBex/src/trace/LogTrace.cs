@@ -1,5 +1,4 @@
 using Serilog;
-using Serilog.Events;
 
 namespace QuaveBex.trace
 {
@@ -15,22 +14,19 @@ namespace QuaveBex.trace
 
         private readonly string _category;
         private readonly string _title;
-        private readonly Level _level;
         private readonly string _message;
 
         public LogTrace(string category, string title, Level level, string message)
         {
             _category = category;
             _title = title;
-            _level = level;
             _message = message;
         }
 
         public void Send()
         {
-            var level = _level == Level.Error ? LogEventLevel.Error : LogEventLevel.Information;
             Log.ForContext("SourceContext", _category)
-                .Write(level, "{Title}: {Message}", _title, _message);
+                .Error("{Title}: {Message}", _title, _message);
         }
     }
 }
