@@ -60,7 +60,7 @@ public partial class PageSettings
     OnBusyTagChanged();
     InitSignalAdapterAsync().Forget();
 
-    // The listener runs from program start when enabled, not only once this page has loaded.
+    // The listener runs from program start when enabled.
     if (LuxSettings.IncomingWebhookEnabled)
       _incomingWebhooks.Start();
   }

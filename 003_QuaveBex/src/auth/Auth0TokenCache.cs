@@ -63,7 +63,7 @@ public class Auth0TokenCache
         {
             json = EncryptionUtils.ReadFromDisk(CacheFileName, ApplicationDataPath);
             // A file that decrypts but lacks a required field (a provider that gives no refresh
-            // token saves it as null) is unreadable too, rather than stopping the program's start.
+            // token saves it as null) is unreadable too.
             tokens = JsonConvert.DeserializeObject<CachedAuthTokens>(json);
         }
         catch (Exception ex)

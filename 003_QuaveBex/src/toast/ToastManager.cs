@@ -3,7 +3,7 @@ using System;
 namespace QuaveBex.toast
 {
     /// <summary>
-    /// The one toast manager the main window holds; it shows no toasts yet.
+    /// The one toast manager the main window holds.
     /// </summary>
     public class ToastManager
     {
