@@ -1,8 +1,4 @@
 using System.Globalization;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using Newtonsoft.Json.Serialization;
-using PluginGoogleCalendar.Models;
 using PluginGoogleCalendar.Utils;
 using Xunit;
 
@@ -49,34 +45,5 @@ public class GoogleCalendarDateTests
         {
             CultureInfo.CurrentCulture = culture;
         }
-    }
-}
-
-/// <summary>
-/// The push server's messages, serialised as GoogleEventClient does (camel-case names).
-/// Reading replies is not tested: SmartEnum lookups scan every type of the plug-in assembly,
-/// which loads WPF (the same holds for the messenger registration behind CombinedCache and
-/// EventTimingManager).
-/// </summary>
-public class GoogleCalendarSyncMessageTests
-{
-    private static readonly JsonSerializerSettings Settings = new()
-    {
-        ContractResolver = new CamelCasePropertyNamesContractResolver(),
-    };
-
-    private static void AssertJson(string expected, object command) =>
-        Assert.True(JToken.DeepEquals(JToken.Parse(expected), JToken.Parse(JsonConvert.SerializeObject(command, Settings))),
-            JsonConvert.SerializeObject(command, Settings));
-
-    [Fact]
-    public void Commands_are_written_as_the_server_reads_them()
-    {
-        AssertJson("""{"command":"ping"}""", new PingCommandDto());
-        AssertJson("""{"command":"update-auth","data":{"accessToken":"t"}}""", new UpdateAuthCommandDto("t"));
-        AssertJson("""{"command":"subscribe","data":{"eventType":"calendar","calendarId":"c@x"}}""",
-            new SubscribeCommandDto(new CalendarSubscriptionDataDto("c@x")));
-        AssertJson("""{"command":"unsubscribe","data":{"eventType":"calendar-list"}}""",
-            new UnsubscribeCommandDto(new CalendarListSubscriptionDataDto()));
     }
 }

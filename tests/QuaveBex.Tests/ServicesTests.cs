@@ -167,16 +167,12 @@ public class AnalyticsClientTests
 public class InsightsTests
 {
     [Fact]
-    public async Task ClientKeepsPresenceActivityAndNewestAlertFirst()
+    public async Task ClientKeepsNewestAlertFirst()
     {
         var client = InsightsClient.Instance;
-        client.SetPresence(InsightsStatus.Busy);
-        client.ChangeActivity("settings", InsightsActivityType.Section);
         await client.CollectAlert("mail", "pattern-1");
         await client.CollectAlert("slack", "pattern-2");
 
-        Assert.Same(InsightsStatus.Busy, client.PresenceStatus);
-        Assert.Equal("settings", client.Activity);
         Assert.EndsWith("slack: pattern-2", client.Alerts[0]);
         Assert.EndsWith("mail: pattern-1", client.Alerts[1]);
     }

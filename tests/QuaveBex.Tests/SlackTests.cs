@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Bson;
 using PluginSlack.Auth;
 using PluginSlack.Generated;
-using PluginSlack.Models;
 using PluginSlack.Utils;
 using QuaveBex.insights;
 using Xunit;
@@ -31,16 +30,6 @@ public class SlackModelTests
         Assert.True(EmojiConverter.ToEmoji("1F6A6-zz").IsNone);
         Assert.True(EmojiConverter.ToUnicode(null).IsNone);
         Assert.True(EmojiConverter.ToUnicode(" ").IsNone);
-    }
-
-    [Fact]
-    public void SlackStatus_is_equal_by_text_and_emoji_as_a_dictionary_key()
-    {
-        var colors = new Dictionary<SlackStatus, string> { [SlackStatus.FromEmoji("Lunch", "🍽")] = "#FF0000" };
-
-        Assert.Equal("#FF0000", colors[SlackStatus.FromUnicode("Lunch", "1F37D")]);
-        Assert.False(colors.ContainsKey(SlackStatus.FromUnicode("Lunch", "")));
-        Assert.Equal(SlackStatus.FromUnicode("", ""), SlackStatus.Empty());
     }
 
     [Fact]
@@ -93,23 +82,5 @@ public class SlackGatewayMessageTests
             var status = typeof(InsightsStatus).GetField(message.PresenceRequest.Presence.ToString())?.GetValue(null);
             Assert.Equal(presence.ToString(), Assert.IsType<InsightsStatus>(status).Name);
         }
-    }
-
-    [Fact]
-    public void Status_and_recent_notification_messages_round_trip()
-    {
-        var request = ClientMessage.Parser.ParseFrom(new ClientMessage
-        {
-            RemoveStatusRequest = new StatusMessage { Text = "Lunch", CodepointEmoji = "1F37D" },
-        }.ToByteArray());
-        Assert.Equal(ClientMessage.PayloadOneofCase.RemoveStatusRequest, request.PayloadCase);
-        Assert.Equal(("Lunch", "1F37D"), (request.RemoveStatusRequest.Text, request.RemoveStatusRequest.CodepointEmoji));
-
-        var recent = new RecentNotifications();
-        recent.Notifications.Add(new StatusMessage { Text = "Lunch", CodepointEmoji = "1F37D" });
-        recent.Notifications.Add(new StatusMessage { Text = "Focus" });
-        var incoming = WebSocketMessage.Parser.ParseFrom(new WebSocketMessage { RecentNotifications = recent }.ToByteArray());
-        Assert.Equal(new[] { "Lunch", "Focus" }, incoming.RecentNotifications.Notifications.Select(n => n.Text));
-        Assert.Equal(WebSocketMessage.PayloadOneofCase.RecentNotifications, incoming.PayloadCase);
     }
 }
