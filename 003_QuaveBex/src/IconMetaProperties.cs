@@ -96,13 +96,13 @@ namespace QuaveBex
             try
             {
                 //get a graphics reference for the bitmap so we can draw to it
-                var graph = System.Drawing.Graphics.FromImage(
-                       new System.Drawing.Bitmap(
+                using var bitmap = new System.Drawing.Bitmap(
                            wbmp.PixelWidth,
                            wbmp.PixelHeight,
                            wbmp.BackBufferStride,
                            System.Drawing.Imaging.PixelFormat.Format32bppPArgb,
-                           wbmp.BackBuffer));
+                           wbmp.BackBuffer);
+                using var graph = System.Drawing.Graphics.FromImage(bitmap);
 
                 // Set anti-aliasing
                 graph.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
@@ -113,13 +113,15 @@ namespace QuaveBex
                 if (filled)
                 {
                     // Filled disc spans 0 to w-1 so the antialiased edge stays inside the bitmap.
-                    graph.FillEllipse(new System.Drawing.SolidBrush(ColorUtilities.MediaColorToDrawingColor(col)), 0, 0, w - 1, h - 1);
+                    using var brush = new System.Drawing.SolidBrush(ColorUtilities.MediaColorToDrawingColor(col));
+                    graph.FillEllipse(brush, 0, 0, w - 1, h - 1);
                 }
                 else
                 {
                     // The 2-pixel pen is centred on the path, so the outline is inset by one pixel
                     // on each side to avoid clipping.
-                    graph.DrawEllipse(new System.Drawing.Pen(ColorUtilities.MediaColorToDrawingColor(col), 2), 1, 1, w - 2, h - 2);
+                    using var pen = new System.Drawing.Pen(ColorUtilities.MediaColorToDrawingColor(col), 2);
+                    graph.DrawEllipse(pen, 1, 1, w - 2, h - 2);
                 }
 
                 //specify the area of the bitmap that changed

@@ -67,11 +67,11 @@ namespace QuaveBex
 
         private void Ellipse_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            // Selected already raises WasSelected when it changes; the extra call raises it again
-            // even if the light was already selected, so clicking a selected light still reports
-            // the selection.
+            // Selected raises WasSelected when it changes; the extra call raises it for a light
+            // that was already selected, so clicking a selected light still reports the selection.
+            var wasSelected = FSelected;
             Selected = true;
-            SelectionChanged();
+            if (wasSelected) SelectionChanged();
         }
 
         private void SelectionChanged()
@@ -187,10 +187,11 @@ namespace QuaveBex
         {
             if (e.Key == Key.Space || e.Key == Key.Enter)
             {
-                // Space and Enter select the same way as a mouse click, firing WasSelected even
-                // when already selected.
+                // Space and Enter select the same way as a mouse click, firing WasSelected once,
+                // even when already selected.
+                var wasSelected = FSelected;
                 Selected = true;
-                SelectionChanged();
+                if (wasSelected) SelectionChanged();
             }
         }
     }

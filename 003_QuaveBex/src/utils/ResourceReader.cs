@@ -39,7 +39,12 @@ public class ResourceReader
     {
         // A failure is turned into a Fin failure carrying only the exception message.
         return GetStream().Match(
-            Succ: s => (Fin<string>)new StreamReader(s).ReadToEnd(),
+            Succ: s =>
+            {
+                // Disposing the reader disposes the resource stream as well.
+                using var reader = new StreamReader(s);
+                return (Fin<string>)reader.ReadToEnd();
+            },
             Fail: e => Fin<string>.Fail(e.Message)
         );
     }
