@@ -216,10 +216,14 @@ namespace QuaveBex
         {
             Log.Information("Application closing");
             Log.CloseAndFlush();
+            // A duplicate instance never made a window: it records no session, sends nothing and
+            // leaves the running instance's light as it is.
+            if (mainForm == null)
+                return;
             try
             {
                 // The plugins are unloaded first, so none drives the light while the program ends.
-                mainForm?.PageGeneral.Plugins.UnloadPlugins();
+                mainForm.PageGeneral.Plugins.UnloadPlugins();
 
                 // Cast to whole seconds; sessions of 10 seconds or less are not recorded or sent.
                 var sessionLength = (int) DateTimeOffset.Now.Subtract(_currentSessionStart).TotalSeconds;
@@ -268,11 +272,13 @@ namespace QuaveBex
         private void OnSessionEnding(object sender, SessionEndingCancelEventArgs e)
         {
             // Same steps as OnExit, for Windows logoff or shutdown, when the app may not reach a
-            // normal exit.
+            // normal exit; OnExit is then unhooked, so they are not taken twice.
             Log.Information("Application closing");
             Log.CloseAndFlush();
+            Exit -= OnExit;
             try
             {
+                mainForm?.PageGeneral.Plugins.UnloadPlugins();
                 var sessionLength = (int) DateTimeOffset.Now.Subtract(_currentSessionStart).TotalSeconds;
                 // Trim it to only save sessions longer than 10 seconds.
                 if (sessionLength > 10)

@@ -102,9 +102,9 @@ namespace QuaveBex
         public void Unregister()
         {
             HotKey hotKey;
-            // Only an Id present in the shared table is unregistered, so calling this twice or
-            // before Register does nothing.
-            if (_dictHotKeyToCalBackProc != null && _dictHotKeyToCalBackProc.TryGetValue(Id, out hotKey))
+            // Only this instance's entry in the shared table is unregistered, so calling this
+            // twice, before Register, or on a second HotKey with the same gesture does nothing.
+            if (_dictHotKeyToCalBackProc != null && _dictHotKeyToCalBackProc.TryGetValue(Id, out hotKey) && hotKey == this)
             {
                 UnregisterHotKey(IntPtr.Zero, Id);
                 _dictHotKeyToCalBackProc.Remove(Id);

@@ -50,7 +50,8 @@ public class LuxHotKey : INotifyPropertyChanged
     private void RegisterHotkeyAction()
     {
         // Registration needs all three: a handler, the enabled flag and a gesture; otherwise
-        // nothing is registered.
+        // nothing is registered. A HotKey registered before is unregistered first.
+        UnregisterHotkeyAction();
         if (Action != null && Enabled && Shortcut != null)
         {
             hotKey = new HotKey(Shortcut, Action, true);
@@ -84,8 +85,7 @@ public class LuxHotKey : INotifyPropertyChanged
         get => _enabled;
         set
         {
-            // Setting Enabled to true again while already registered creates a second HotKey
-            // without unregistering the first.
+            // Setting Enabled to true again while already registered replaces the HotKey.
             _enabled = value;
             if (_enabled)
             {
@@ -131,9 +131,16 @@ public class LuxHotKey : INotifyPropertyChanged
             }
             else
             {
-                // A string the converter cannot turn into a KeyGesture leaves Shortcut null, so
-                // RegisterHotkeyAction does nothing.
-                KeyGesture? keyGesture = new KeyGestureConverter().ConvertFromInvariantString(value) as KeyGesture;
+                // A string the converter cannot turn into a KeyGesture, such as a letter without
+                // modifiers, leaves Shortcut null, so RegisterHotkeyAction does nothing.
+                KeyGesture? keyGesture = null;
+                try
+                {
+                    keyGesture = new KeyGestureConverter().ConvertFromInvariantString(value) as KeyGesture;
+                }
+                catch (Exception)
+                {
+                }
                 Shortcut = keyGesture;
                 RegisterHotkeyAction();
             }

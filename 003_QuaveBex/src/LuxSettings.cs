@@ -393,6 +393,7 @@ internal static class LuxSettings
             // getter value is left unchanged.
             if (_rkRun == null) return;
 
+            FRunWithWindows = value;
             if (!value)
             {
                 _rkRun.DeleteValue(VAL_NAME_WINDOWS_STARTUP_APP, false);
@@ -415,6 +416,7 @@ internal static class LuxSettings
         }
         set
         {
+            CheckLoadSettings();
             FStartMinimized = value;
             SaveSettings();
         }
@@ -429,6 +431,7 @@ internal static class LuxSettings
         }
         set
         {
+            CheckLoadSettings();
             FOutgoingWebhookCallerId = value;
             SaveSettings();
         }
@@ -443,6 +446,7 @@ internal static class LuxSettings
         }
         set
         {
+            CheckLoadSettings();
             FOutgoingWebhookUrl = value;
             SaveSettings();
         }
@@ -457,6 +461,7 @@ internal static class LuxSettings
         }
         set
         {
+            CheckLoadSettings();
             FIncomingWebhookPort = value;
             SaveSettings();
         }
@@ -471,6 +476,7 @@ internal static class LuxSettings
         }
         set
         {
+            CheckLoadSettings();
             FIncomingWebhookToken = value;
             SaveSettings();
         }
@@ -485,6 +491,7 @@ internal static class LuxSettings
         }
         set
         {
+            CheckLoadSettings();
             FIncomingWebhookEnabled = value;
             SaveSettings();
         }
@@ -516,6 +523,7 @@ internal static class LuxSettings
         }
         set
         {
+            CheckLoadSettings();
             FSelectedColor = value;
             SaveSettings();
         }
@@ -530,6 +538,7 @@ internal static class LuxSettings
         }
         set
         {
+            CheckLoadSettings();
             FBrightness = value;
             SaveSettings();
         }
@@ -544,6 +553,7 @@ internal static class LuxSettings
         }
         set
         {
+            CheckLoadSettings();
             FLastActivePlugin = value;
             SaveSettings();
         }

@@ -578,24 +578,29 @@ public partial class PageSettings
     BusyTagError = "";
     SendingBusyTagImage = true;
 
-    // Device is an option; when no device is present, the send counts as a failure and the error
-    // text is shown.
-    var success = await BusyTagAdapter.Instance.Device.MatchAsync(
-      device => DeviceStateManager.SendDefaultFile(device, SelectedBusytagItem.ImageName.Value + ".png", false, CancellationToken.None),
-      () => Task.FromResult(false));
-
-    Log.Debug("SendDefaultBusytagImage success: {Success}", success);
-
-    if (success)
+    try
     {
-      BusyTagSuccess = true;
-    }
-    else
-    {
-      BusyTagError = $"Failed to send default file to device.";
-    }
+      // Device is an option; when no device is present, the send counts as a failure and the
+      // error text is shown.
+      var success = await BusyTagAdapter.Instance.Device.MatchAsync(
+        device => DeviceStateManager.SendDefaultFile(device, SelectedBusytagItem.ImageName.Value + ".png", false, CancellationToken.None),
+        () => Task.FromResult(false));
 
-    SendingBusyTagImage = false;
+      Log.Debug("SendDefaultBusytagImage success: {Success}", success);
+
+      if (success)
+      {
+        BusyTagSuccess = true;
+      }
+      else
+      {
+        BusyTagError = $"Failed to send default file to device.";
+      }
+    }
+    finally
+    {
+      SendingBusyTagImage = false;
+    }
   }
 
   [RelayCommand(CanExecute = nameof(CanExecuteSendBusytagImage))]

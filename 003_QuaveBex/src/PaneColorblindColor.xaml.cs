@@ -74,6 +74,7 @@ public partial class PaneColorblindColor : UserControl
             if (FActiveColorEllipse != null)
             {
                 ((SelectableLight)FActiveColorEllipse).Selected = false;
+                FActiveColorEllipse = null;
             }
         }
     }

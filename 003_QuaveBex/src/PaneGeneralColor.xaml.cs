@@ -158,6 +158,7 @@ public partial class PaneGeneralColor : UserControl
             if (FActiveColorEllipse != null)
             {
                 ((SelectableLight)FActiveColorEllipse).Selected = false;
+                FActiveColorEllipse = null;
             }
         }
     }

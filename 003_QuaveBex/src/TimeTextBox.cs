@@ -149,6 +149,8 @@ namespace QuaveBex
             // -1 means no digit is selected and yields an empty selection at the start.
             _selectedDigit = -1;
             UpdateSelection(_selectedDigit);
+            // Raises LostFocus, which pushes a lost-focus binding of Text back to its source.
+            base.OnLostFocus(e);
         }
 
         private void UpdateSelection(int selectedDigit)

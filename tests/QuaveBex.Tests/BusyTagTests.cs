@@ -19,12 +19,14 @@ public class BusyTagPatternUpdaterTests
         public readonly List<(string Color, int Repeat)> Played = [];
         public readonly List<string> Attempted = [];
         private string _pending = "";
+        public CancellationTokenSource? CancelWhenSet;
 
         public override bool IsConnected => true;
 
         public override Task SetNewCustomPattern(List<PatternLine> patternLines, bool playAfter, bool playForever)
         {
             lock (Attempted) Attempted.Add(patternLines[0].color);
+            CancelWhenSet?.Cancel();
             if (_failNext)
             {
                 _failNext = false;
@@ -66,12 +68,16 @@ public class BusyTagPatternUpdaterTests
         Assert.Equal(new List<(string, int)> { ("FF0000", 1), ("0000FF", 3) }, device.Played);
     }
 
-    [Fact]
-    public async Task FailedRequestDoesNotStopTheNext()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task FailedOrCancelledRequestDoesNotStopTheNext(bool cancelledWhilePlaying)
     {
         var updater = new BusyTagPatternUpdater();
-        var device = new RecordingDevice(failFirst: true);
-        await updater.UpdatePattern(device, Lines("FF0000"), 1, CancellationToken.None);
+        using var cancellation = new CancellationTokenSource();
+        var device = new RecordingDevice(failFirst: !cancelledWhilePlaying)
+            { CancelWhenSet = cancelledWhilePlaying ? cancellation : null };
+        await updater.UpdatePattern(device, Lines("FF0000"), 1, cancellation.Token);
         await WaitFor(() => device.Attempted.Count == 1);
         await updater.UpdatePattern(device, Lines("00FF00"), 1, CancellationToken.None);
         await WaitFor(() => device.Played.Count == 1);

@@ -182,7 +182,8 @@ public class RepositionGridBehavior : Behavior<Grid>
         var childIndex = 0;
         foreach (var child in AssociatedObject.Children)
         {
-            if (child is FrameworkElement element)
+            // A child added after the tracks were built has no track and keeps its place.
+            if (child is FrameworkElement element && childIndex < _initializedColumnDefinitions.Count)
             {
                 // The same definition objects are added back on each switch, which relies on the
                 // grid clearing them first.
@@ -212,7 +213,7 @@ public class RepositionGridBehavior : Behavior<Grid>
         var childIndex = 0;
         foreach (var child in AssociatedObject.Children)
         {
-            if (child is FrameworkElement element)
+            if (child is FrameworkElement element && childIndex < _initializedRowDefinitions.Count)
             {
                 AssociatedObject.RowDefinitions.Add(_initializedRowDefinitions[childIndex]);
                 Grid.SetColumn(element, 0);

@@ -19,8 +19,8 @@ public class ResponsiveColumnDefinition
 public class ResponsiveColumnBehavior : Behavior<UniformGrid>
 {
     /// <summary>
-    /// This default list is one instance shared by every behavior that does not set
-    /// ColumnDefinitions.
+    /// Each behavior gets its own list in its constructor, so entries added in markup stay with
+    /// their grid.
     /// </summary>
     public static readonly DependencyProperty ColumnDefinitionsProperty =
         DependencyProperty.Register(nameof(ColumnDefinitions), 
@@ -31,6 +31,11 @@ public class ResponsiveColumnBehavior : Behavior<UniformGrid>
     {
         get => (List<ResponsiveColumnDefinition>)GetValue(ColumnDefinitionsProperty);
         set => SetValue(ColumnDefinitionsProperty, value);
+    }
+
+    public ResponsiveColumnBehavior()
+    {
+        SetValue(ColumnDefinitionsProperty, new List<ResponsiveColumnDefinition>());
     }
 
     protected override void OnAttached()

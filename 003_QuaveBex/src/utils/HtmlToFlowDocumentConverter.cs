@@ -307,14 +307,15 @@ public static class HtmlToFlowDocumentConverter
                 ParseChildren(underline.Inlines, node);
                 return underline;
             }
-            // Only absolute URIs become clickable. A relative href keeps the link text but gets no
-            // NavigateUri or handler.
+            // Only absolute web (http, https) URIs become clickable. Any other href keeps the link
+            // text but gets no NavigateUri or handler.
             case "a":
             {
                 var hyperlink = new Hyperlink();
                 ParseChildren(hyperlink.Inlines, node);
                 var href = node.GetAttributeValue("href", "");
-                if (!string.IsNullOrWhiteSpace(href) && Uri.TryCreate(href, UriKind.Absolute, out var uri))
+                if (!string.IsNullOrWhiteSpace(href) && Uri.TryCreate(href, UriKind.Absolute, out var uri)
+                    && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
                 {
                     hyperlink.NavigateUri = uri;
                     hyperlink.RequestNavigate += OnHyperlinkNavigate;

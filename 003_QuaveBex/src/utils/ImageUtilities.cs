@@ -33,12 +33,13 @@ public static class ImageUtilities
         try
         {
             var httpClient = HttpClientFactory.CreateClient();
-            var stream = await httpClient.GetStreamAsync(uri);
+            await using var stream = await httpClient.GetStreamAsync(uri);
 
-            // The body is buffered in memory. CacheOption OnLoad decodes everything during
-            // EndInit, so the stream can be disposed on return.
+            // The body is buffered in memory and read from its start. CacheOption OnLoad decodes
+            // everything during EndInit, so the stream can be disposed on return.
             using var fullStream = new MemoryStream();
             await stream.CopyToAsync(fullStream);
+            fullStream.Position = 0;
             var image = new BitmapImage();
             image.BeginInit();
             image.StreamSource = fullStream;
@@ -219,7 +220,7 @@ public class IncomingWebhooks
                 return;
         }
 
-        response.StatusCode = success ? 200 : 301;
+        response.StatusCode = success ? 200 : 400;
         response.Close();
         ReceiveRequests(listener);
     }
@@ -278,8 +279,8 @@ public class IncomingWebhooks
         }
 
         // Maps 0–100 onto 0.06–1.0: 0 gives 0.06, 50 gives 0.53 and 100 gives 1.0. Values outside
-        // 0–100 are not clamped.
-        var brightness = bodyDto.Brightness.Value / 100d * 0.94 + MinBrightnessThreshold;
+        // 0–100 are clamped to it first.
+        var brightness = Math.Clamp(bodyDto.Brightness.Value, 0, 100) / 100d * 0.94 + MinBrightnessThreshold;
         Application.Current.Dispatcher.Invoke(delegate
         {
             // Listeners are told first, then the setting and the light are updated. Reapplying the

@@ -74,14 +74,15 @@ public class BusyTagPatternUpdater
                     // This is just some magic to make the queue form up correctly
                     await Task.Delay(1000, cancellationToken);
                 }
-                catch (OperationCanceledException)
+                catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
                 {
                     // Upstream cancellation, break while loop
                     break;
                 }
                 catch (Exception e)
                 {
-                    // Any other failure is logged and the loop goes on to the next request.
+                    // Any other failure, a request's own cancellation included, is logged and the
+                    // loop goes on to the next request.
                     Log.Error(e, "Error while updating pattern");
                 }
             }

@@ -369,7 +369,7 @@ public class DeviceStateManager : ObservableRecipient
                     try
                     {
                         using var timeoutCts = new CancellationTokenSource(TimeSpan.FromSeconds(30));
-                        await using var registration = timeoutCts.Token.Register(() => tcs.TrySetCanceled());
+                        await using var registration = timeoutCts.Token.Register(() => tcs.TrySetResult(false));
                         await tcs.Task;
                     }
                     finally
