@@ -172,6 +172,9 @@ public partial class SlackTokenCache : ObservableRecipient,
                         WeakReferenceMessenger.Default.Send(new LoginErrorMessage(f.Message));
                     });
                 success = result.IsSucc;
+            } catch (Exception e) {
+                WeakReferenceMessenger.Default.Send(new LoginErrorMessage(e.Message));
+                success = false;
             } finally {
                 IsAuthenticating = false;
             }
@@ -231,7 +234,8 @@ public partial class SlackTokenCache : ObservableRecipient,
             }
         }
             
-        if (stateChanged) WeakReferenceMessenger.Default.Send(new AuthStateChangedMessage(success));
+        // A failed refresh was already announced by ClearToken.
+        if (stateChanged && success) WeakReferenceMessenger.Default.Send(new AuthStateChangedMessage(success));
         return success;
     }
 

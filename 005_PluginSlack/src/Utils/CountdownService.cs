@@ -22,12 +22,13 @@ public class CountdownService
 
     /// <summary>
     /// CountdownStarted is raised before the stopwatch restarts. Calling Start again while running
-    /// adds the rendering handler a second time.
+    /// restarts the countdown with the rendering handler added once.
     /// </summary>
     public void Start()
     {
         CountdownStarted?.Invoke(this, EventArgs.Empty);
         _stopwatch.Restart();
+        CompositionTarget.Rendering -= OnRendering;
         CompositionTarget.Rendering += OnRendering;
     }
 

@@ -185,17 +185,28 @@ public class StatusCache : ObservableRecipient, IRecipient<AuthStateChangedMessa
 
         // The semaphore keeps two saves from writing the file at once.
         _saveQueueSemaphore.Wait();
-        Log.Debug("Saving");
-        
-        if (!Directory.Exists(ApplicationDataPath))
+        try
         {
-            Directory.CreateDirectory(ApplicationDataPath);
+            Log.Debug("Saving");
+            
+            if (!Directory.Exists(ApplicationDataPath))
+            {
+                Directory.CreateDirectory(ApplicationDataPath);
+            }
+            
+            File.WriteAllText(CachePath, Toml.FromModel(CacheModel, TomlOptions));
+            
+            Log.Debug("Saved");
         }
-        
-        File.WriteAllText(CachePath, Toml.FromModel(CacheModel, TomlOptions));
-        
-        Log.Debug("Saved");
-        _saveQueueSemaphore.Release();
+        catch (Exception e)
+        {
+            // A failed write keeps the throttled subscription alive, so later requests still save.
+            Log.Warning(e, "Failed to save");
+        }
+        finally
+        {
+            _saveQueueSemaphore.Release();
+        }
     }
     
     public void Receive(AuthStateChangedMessage message)

@@ -78,7 +78,8 @@ public class StatusColorController : ObservableRecipient,
             return;
         }
         
-        Messenger.Send(new RequestColorChange(Colors.Black));
+        // Without its saved colour a recent status falls back to yellow.
+        Messenger.Send(new RequestColorChange(_recentStatuses.Contains(status) ? Colors.Yellow : Colors.Black));
     }
 
     public void Receive(SlackStatusColorUpdated message)

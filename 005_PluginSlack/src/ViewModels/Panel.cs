@@ -59,7 +59,8 @@ public partial class Panel : ObservableRecipient,
 
     /// <summary>
     /// The token cache is initialised once, on the first plugin state change; later messages return
-    /// early because the flag is already set.
+    /// early because the flag is already set. A failed initialisation clears the flag again, so the
+    /// next state change tries once more.
     /// </summary>
     public void Receive(PluginStateChanged message)
     {
@@ -73,7 +74,15 @@ public partial class Panel : ObservableRecipient,
         _dispatcher.Invoke(() => InitializedCache = true);
         Task.Run(async () =>
         {
-            await _tokenCache.Initialize();
+            try
+            {
+                await _tokenCache.Initialize();
+            }
+            catch (Exception e)
+            {
+                Log.Warning(e, "Failed to initialise the token cache");
+                _dispatcher.Invoke(() => InitializedCache = false);
+            }
         });
     }
 

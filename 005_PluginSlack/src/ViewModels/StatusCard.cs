@@ -51,7 +51,7 @@ namespace PluginSlack.ViewModels
             _associatedColor = associatedColor;
             _countdownService = countdownService;
             // Every card subscribes to the shared countdown, so all cards show the same time left.
-            // The handler is never removed.
+            // The handler is removed when the card is removed.
             _countdownService.CountdownTick += OnCountdownTick;
         }
         
@@ -69,6 +69,7 @@ namespace PluginSlack.ViewModels
         {
             // Removing stays true, so the command cannot run twice for this card.
             Removing = true;
+            _countdownService.CountdownTick -= OnCountdownTick;
             Messenger.Send(new RequestStatusRemoval(Status.Text, Status.EmojiUnicode));
             
             // Saving and analytics happen only when the cache actually held the entry; the removal
