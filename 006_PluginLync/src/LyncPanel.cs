@@ -28,6 +28,7 @@ namespace PluginLync
         private bool isMonitoringIncomingCalls = false;
         private bool incomingCallDetected = false;
         private string incomignCallerId;
+        private Microsoft.Lync.Model.Conversation.Conversation incomingCallConversation;
         private Microsoft.Lync.Model.LyncClient lyncClient;
 
         public bool IsRunning { get; set; }
@@ -264,8 +265,8 @@ namespace PluginLync
 
                 if (lyncClient.State == ClientState.SignedIn)
                 {
-                    // The conversation handlers are attached once per client. The flag is not
-                    // reset when lyncClient is cleared, so a new client instance gets no handlers.
+                    // The conversation handlers are attached once per client. The flag is reset
+                    // when lyncClient is cleared, so a new client instance gets them too.
                     if (!isMonitoringIncomingCalls)
                     {
                         isMonitoringIncomingCalls = true;
@@ -328,6 +329,7 @@ namespace PluginLync
             catch (ClientNotFoundException ex)
             {
                 lyncClient = null;
+                isMonitoringIncomingCalls = false;
                 lbError.Text = ex.Message;
             }
             catch (System.NullReferenceException)
@@ -336,6 +338,7 @@ namespace PluginLync
             catch (Exception ex2)
             {
                 lyncClient = null;
+                isMonitoringIncomingCalls = false;
                 lbError.Text = ex2.Message;
             }
 
@@ -344,7 +347,10 @@ namespace PluginLync
 
         private void ConversationManager_ConversationRemoved(object sender, Microsoft.Lync.Model.Conversation.ConversationManagerEventArgs e)
         {
-            incomingCallDetected = false;
+            if (e.Conversation == incomingCallConversation)
+            {
+                incomingCallDetected = false;
+            }
         }
         /// <summary>
         /// A conversation counts as a call when it has an AudioVideo modality whose state is
@@ -361,6 +367,7 @@ namespace PluginLync
             if (ContainsAVCall(e.Conversation))
             {
                 incomingCallDetected = true;
+                incomingCallConversation = e.Conversation;
                 incomignCallerId = e.Conversation.Properties[Microsoft.Lync.Model.Conversation.ConversationProperty.CallerDisplayName].ToString();
 
                 // Conversation events can arrive off the UI thread. UpdateStatus touches controls

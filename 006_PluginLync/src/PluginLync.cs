@@ -44,7 +44,12 @@ namespace PluginLync
         public void Unload()
         {
             // After Unload, calling Start, Pause or Gui fails or returns null until Load runs
-            // again. The dropped panel keeps its own timer.
+            // again. The dropped panel stops polling, even if a pending delay restarts its timer,
+            // and its events are unhooked.
+            panel.IsRunning = false;
+            panel.dispatcherTimer.Stop();
+            panel.LyncStateChanged -= OnLyncStateChanged;
+            panel.LyncCallPattern -= OnLyncCallPattern;
             panel = null;
         }
 
