@@ -24,9 +24,9 @@ namespace PluginMute
 
         private void GoToWebsiteCommand_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            // UseShellExecute defaults to true on .NET Framework, so the default browser opens the
-            // page.
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://vendor.example/microphone-mute-button/"));
+            // UseShellExecute lets the OS open the page in the default browser; without it, .NET
+            // Core tries to run the URL as an executable and throws.
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://vendor.example/microphone-mute-button/") { UseShellExecute = true });
         }
 
         public bool IsRunning { get; set; }
