@@ -48,6 +48,8 @@ namespace PluginTimer
 
         public void Unload()
         {
+            panel.dispatcherTimer.Stop();
+            panel.timers.ActiveChanged -= OnActiveTimerChanged;
             panel = null;
         }
 

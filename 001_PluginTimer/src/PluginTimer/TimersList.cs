@@ -44,9 +44,9 @@ namespace PluginTimer
             }
             while ((StartH <= EndH) && !EndTimeFound)
             {
-                // 24:00 is allowed only as an exact value, so an end may cover the last minute of
-                // the day.
-                while ((((StartH < 24) && (StartM < 60)) || ((StartH == 24) && (StartM == 0))) && !EndTimeFound)
+                // 24:00 is allowed only as an exact end value, so an end may cover the last minute
+                // of the day.
+                while ((((StartH < 24) && (StartM < 60)) || ((StartH == 24) && (StartM == 0) && !IsSelectingStartTime)) && !EndTimeFound)
                 {
                     Result.Add(StartH.ToString("D2") + ":" + StartM.ToString("D2"));
                     foreach (LightTimer item in this)
