@@ -193,9 +193,11 @@ public class GoogleEventClient : ObservableRecipient,
 
 	private Task SubscribeToCalendars()
 	{
-		// A copy is iterated, so changes made to the list by other message handlers during the
-		// loop do not disturb it.
-		foreach (string cId in _calendarsToSubscribe.ToList())
+		// A copy, taken under the list's lock, is iterated, so changes made to the list by other
+		// message handlers during the loop do not disturb it.
+		List<string> calendarIds;
+		lock (_calendarsToSubscribe) calendarIds = _calendarsToSubscribe.ToList();
+		foreach (string cId in calendarIds)
 		{
 			SubscribeToCalendar(cId);
 		}
@@ -267,13 +269,13 @@ public class GoogleEventClient : ObservableRecipient,
 		if (!_pluginRunning) return;
 		foreach (string removedId in message.Removed)
 		{
-			_calendarsToSubscribe.Remove(removedId);
+			lock (_calendarsToSubscribe) _calendarsToSubscribe.Remove(removedId);
 			await UnsubscribeFromCalendar(removedId);
 		}
 
 		foreach (string addedId in message.Added)
 		{
-			_calendarsToSubscribe.Add(addedId);
+			lock (_calendarsToSubscribe) _calendarsToSubscribe.Add(addedId);
 			await SubscribeToCalendar(addedId);
 		}
 	}

@@ -60,7 +60,7 @@ public partial class UserAuthorization : ObservableRecipient
     
     public static async Task<bool> UserExists()
     {
-        var flow = new PkceGoogleAuthorizationCodeFlow(GetInitializer());
+        using var flow = new PkceGoogleAuthorizationCodeFlow(GetInitializer());
         // Only checks whether a token is stored under the "user" key; it does not check that the
         // token is still valid.
         var token = await flow.LoadTokenAsync("user", CancellationToken.None).ConfigureAwait(false);
@@ -76,7 +76,7 @@ public partial class UserAuthorization : ObservableRecipient
         }
         
         // Sign-in is abandoned if the browser flow is not finished within ten minutes.
-        var authTimeout = new CancellationTokenSource(TimeSpan.FromMinutes(10));
+        using var authTimeout = new CancellationTokenSource(TimeSpan.FromMinutes(10));
         
         UserCredential? credential;
         
@@ -126,7 +126,7 @@ public partial class UserAuthorization : ObservableRecipient
 
     public async Task SignOut()
     {
-        var flow = new PkceGoogleAuthorizationCodeFlow(GetInitializer());
+        using var flow = new PkceGoogleAuthorizationCodeFlow(GetInitializer());
         await _credential.IfSomeAsync(async c =>
         {
             // The stored token is removed only when a credential is held in memory.
@@ -156,8 +156,8 @@ public partial class UserAuthorization : ObservableRecipient
 
         var userprofile = await request.ExecuteAsync();
 
-        // Building the Uri throws if the profile has no picture.
-        return new UserInfo(userprofile.Email, new Uri(userprofile.Picture));
+        // With the email scope alone the profile carries no picture, so there is no address for it.
+        return new UserInfo(userprofile.Email, string.IsNullOrEmpty(userprofile.Picture) ? null : new Uri(userprofile.Picture));
     }
 
     public Option<UserCredential> GetCredential()

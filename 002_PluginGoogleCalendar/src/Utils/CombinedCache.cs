@@ -94,7 +94,7 @@ public class CombinedCache :
             calendar.Events = storedCalendar.Events;
         }
         
-        Calendars[calendar.Id] = calendar;
+        lock (CacheModel) Calendars[calendar.Id] = calendar;
         RequestSave();
     }
 
@@ -108,7 +108,7 @@ public class CombinedCache :
             _monthlyEvents.Remove(key);
         }
 
-        Calendars.Remove(calendarId);
+        lock (CacheModel) Calendars.Remove(calendarId);
         RequestSave();
     }
 
@@ -169,12 +169,12 @@ public class CombinedCache :
                      .Where(e => !newEventIds.Contains(e.Id))
                      .Select(e => e.Id))
         {
-            calendar.Events.Remove(calendarEventId);
+            lock (CacheModel) calendar.Events.Remove(calendarEventId);
         }
         
         foreach (var calendarEvent in events)
         {
-            calendar.Events[calendarEvent.Id] = calendarEvent;
+            lock (CacheModel) calendar.Events[calendarEvent.Id] = calendarEvent;
         }
 
         // Same key format as GetEventsByMonth and the prefix match in RemoveCalendar.
@@ -192,10 +192,13 @@ public class CombinedCache :
     {
         var allEvents = new List<CalendarEvent>();
 
-        foreach (var calendar in Calendars.Values
-                     .Where(calendar => calendar.Enabled))
+        lock (CacheModel)
         {
-            allEvents.AddRange(calendar.Events.Values);
+            foreach (var calendar in Calendars.Values
+                         .Where(calendar => calendar.Enabled))
+            {
+                allEvents.AddRange(calendar.Events.Values);
+            }
         }
         
         return allEvents;
@@ -277,41 +280,50 @@ public class CombinedCache :
         }
         
         // Throttled callbacks may run on pool threads; the semaphore keeps file writes one at a
-        // time.
+        // time, and the lock on the model keeps the data from changing while it is serialised.
         _saveQueueSemaphore.Wait();
-        
-        Log.Debug("Saving");
-        
-        if (!Directory.Exists(ApplicationDataPath))
+        try
         {
-            Directory.CreateDirectory(ApplicationDataPath);
-        }
-        
-        File.WriteAllText(CachePath, Toml.FromModel(CacheModel, TomlOptions));
+            Log.Debug("Saving");
+            
+            if (!Directory.Exists(ApplicationDataPath))
+            {
+                Directory.CreateDirectory(ApplicationDataPath);
+            }
+            
+            lock (CacheModel) File.WriteAllText(CachePath, Toml.FromModel(CacheModel, TomlOptions));
 
-        Log.Debug("Saved");
-        
-        _saveQueueSemaphore.Release();
+            Log.Debug("Saved");
+        }
+        catch (Exception e)
+        {
+            // A throw here would end the process from the throttle's timer thread.
+            Log.Error(e, "Failed to save cache");
+        }
+        finally
+        {
+            _saveQueueSemaphore.Release();
+        }
     }
 
     public void Receive(AuthorizationStateChangedMessage message)
     {
         _loggedIn = message.LoggedIn;
 
-        // On sign-out, in-memory data is cleared only when a cache file existed; with no file the
-        // dictionaries are left as they are.
+        // On sign-out the cache file, if one was written yet, and the in-memory data are cleared.
         if (_loggedIn) return;
         
-        if (!File.Exists(CachePath))
-        {
-            return;
-        }
-        
         Log.Debug("Clearing - user signed out");
-        File.Delete(CachePath);
+        if (File.Exists(CachePath))
+        {
+            File.Delete(CachePath);
+        }
 
-        Calendars.Clear();
-        Reminders.Clear();
+        lock (CacheModel)
+        {
+            Calendars.Clear();
+            Reminders.Clear();
+        }
         _monthlyEvents.Clear();
     }
 }

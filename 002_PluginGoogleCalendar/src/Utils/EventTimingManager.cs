@@ -129,10 +129,10 @@ namespace PluginGoogleCalendar.Utils
             switch (colorChange.Case, reminder.Case)
             {
                 // With both a change and a reminder pending, only the earlier one is armed. A tie
-                // goes to the colour change, and the reminder is picked up again by the refresh
-                // that follows.
+                // goes to the reminder, since the refresh that follows it also makes the colour
+                // change, while a reminder already past would be skipped by that refresh.
                 case (DateTime change, (DateTime remind, int patternId)):
-                    if (change <= remind)
+                    if (change < remind)
                     {
                         ScheduleTask(change);
                     }

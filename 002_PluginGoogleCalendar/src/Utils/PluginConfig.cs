@@ -90,15 +90,27 @@ namespace PluginGoogleCalendar.Utils
                 return;
             }
             _saveQueueSemaphore.Wait();
-            Log.Debug("Saving");
-            // The folder is created on demand because the first save can happen before it exists.
-            if (Directory.Exists(ApplicationDataPath) == false)
+            try
             {
-                Directory.CreateDirectory(ApplicationDataPath);
+                Log.Debug("Saving");
+                // The folder is created on demand because the first save can happen before it
+                // exists.
+                if (Directory.Exists(ApplicationDataPath) == false)
+                {
+                    Directory.CreateDirectory(ApplicationDataPath);
+                }
+                File.WriteAllText(ConfigPath, Toml.FromModel(ConfigModel, TomlOptions));
+                Log.Debug("Saved");
             }
-            File.WriteAllText(ConfigPath, Toml.FromModel(ConfigModel, TomlOptions));
-            Log.Debug("Saved");
-            _saveQueueSemaphore.Release();
+            catch (Exception e)
+            {
+                // A throw here would end the process from the throttle's timer thread.
+                Log.Error(e, "Failed to save config");
+            }
+            finally
+            {
+                _saveQueueSemaphore.Release();
+            }
         }
 
         public void Receive(AuthorizationStateChangedMessage message)
@@ -110,14 +122,12 @@ namespace PluginGoogleCalendar.Utils
             {
                 return;
             }
-            if (File.Exists(ConfigPath) == false)
-            {
-                return;
-            }
             Log.Debug("Clearing - user signed out");
-            File.Delete(ConfigPath);
-            // Defaults are only restored when a file existed. Without a file, the in-memory model
-            // is kept as is.
+            if (File.Exists(ConfigPath))
+            {
+                File.Delete(ConfigPath);
+            }
+            // Defaults are restored whether or not a file had been written yet.
             ConfigModel = new();
         }
     }

@@ -67,9 +67,9 @@ public partial class ReminderViewModel : ObservableRecipient
             return;
         }
 
-        // Empty text counts as 0. Non-numeric text such as "1a" makes Convert.ToInt32 throw
-        // FormatException inside the property setter.
-        reminder.Value = string.IsNullOrEmpty(Value) ? 0 : Convert.ToInt32(Value);
+        // Empty text counts as 0. Text that is no int, such as "1a" or a number too large, keeps
+        // the stored value, so the unit and pattern are still written back.
+        reminder.Value = string.IsNullOrEmpty(Value) ? 0 : int.TryParse(Value, out var value) ? value : reminder.Value;
         reminder.Unit = Unit.Value;
         reminder.PatternId = Pattern.ID;
 
