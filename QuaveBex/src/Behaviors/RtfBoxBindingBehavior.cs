@@ -65,7 +65,7 @@ public class RtfBoxBindingBehavior : Behavior<RichTextBox>
         if (string.IsNullOrWhiteSpace(Content))
             return new FlowDocument();
 
-        return HtmlToFlowDocumentConverter.Convert3(Content);
+        return HtmlToFlowDocumentConverter.ConvertNested(Content);
     }
 
     private void UpdateContent()

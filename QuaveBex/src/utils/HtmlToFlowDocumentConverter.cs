@@ -6,12 +6,12 @@ using System.Windows.Documents;
 namespace QuaveBex.utils;
 
 /// <summary>
-/// Turns a small HTML subset into a FlowDocument. Convert, Convert2 and Convert3 differ only in
-/// paragraph spacing and in how they nest content.
+/// Turns a small HTML subset into a FlowDocument. Convert, ConvertCompact and ConvertNested
+/// differ only in paragraph spacing and in how they nest content.
 /// </summary>
 public static class HtmlToFlowDocumentConverter
 {
-    public static FlowDocument Convert2(string html)
+    public static FlowDocument ConvertCompact(string html)
     {
         var flowDocument = new FlowDocument();
 
@@ -86,7 +86,7 @@ public static class HtmlToFlowDocumentConverter
         return flowDocument;
     }
 
-    public static FlowDocument Convert3(string html)
+    public static FlowDocument ConvertNested(string html)
     {
         var flowDocument = new FlowDocument();
 
@@ -176,7 +176,7 @@ public static class HtmlToFlowDocumentConverter
     }
 
     /// <summary>
-    /// Shared by Convert3 and by every &lt;li&gt;, so a list inside a list item becomes a nested
+    /// Shared by ConvertNested and by every &lt;li&gt;, so a list inside a list item becomes a nested
     /// List.
     /// </summary>
     private static void PopulateBlockCollection(BlockCollection blocks, HtmlNode parentNode)
