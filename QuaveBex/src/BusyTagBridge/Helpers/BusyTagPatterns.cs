@@ -8,9 +8,9 @@ namespace QuaveBex.BusyTagBridge.Helpers;
 
 public static class BusyTagPatterns
 {
-    public static PatternListItem PatternListByKey(PatternName var)
+    public static PatternListItem PatternListByKey(PatternName name)
     {
-        return PatternList[var];
+        return PatternList[name];
     }
 
     /// <summary>
