@@ -124,7 +124,7 @@ public static class BusyTagImages
 
         // An unmatched colour becomes Custom, except with alpha 254, which passes the null
         // through.
-        if ((BusyTagImageName?)ret == null && color.A != 254)
+        if (ret == null && color.A != 254)
         {
             return BusyTagImageName.Custom;
         }
