@@ -13,7 +13,7 @@ namespace QuaveBex.busytag
         /// Returns the number of bytes written, 0 when no bundled image has that name, or null when
         /// creating or writing the file throws.
         /// </summary>
-        public static Nullable<long> CopyImageFromResources(string filename)
+        public static long? CopyImageFromResources(string filename)
         {
             // Sits outside the try, so a failure to create the folder reaches the caller instead
             // of returning null.
