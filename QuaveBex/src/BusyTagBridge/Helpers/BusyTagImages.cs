@@ -99,7 +99,7 @@ public static class BusyTagImages
     {
         // Alpha selects the group: 255 for plain colours, 0 or 1 for the tomato states, so red at
         // alpha 0 is TomatoFocused and not Red.
-        BusyTagImageName? ret = (color.R, color.G, color.B, color.A) switch
+        BusyTagImageName? imageName = (color.R, color.G, color.B, color.A) switch
         {
             (0, 0, 0, 255) => BusyTagImageName.Off,
             (255, 0, 0, 255) => BusyTagImageName.Red,
@@ -124,11 +124,11 @@ public static class BusyTagImages
 
         // An unmatched colour becomes Custom, except with alpha 254, which passes the null
         // through.
-        if (ret == null && color.A != 254)
+        if (imageName == null && color.A != 254)
         {
             return BusyTagImageName.Custom;
         }
 
-        return ret;
+        return imageName;
     }
 }
