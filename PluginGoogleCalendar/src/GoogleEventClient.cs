@@ -137,7 +137,7 @@ public class GoogleEventClient : ObservableRecipient,
 	{
 		if (!_client.IsStarted) return;
 		Log.Debug("Stopping client");
-		_keepaliveTimer.Change(-1, -1);
+		_keepaliveTimer.Change(Timeout.Infinite, Timeout.Infinite);
 		await _client.Stop(WebSocketCloseStatus.NormalClosure, string.Empty);
 	}
 
