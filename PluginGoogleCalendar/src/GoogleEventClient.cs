@@ -187,7 +187,7 @@ public class GoogleEventClient : ObservableRecipient,
 
 	private Task UpdateAuth(string accessToken)
 	{
-		_client.Send(JsonConvert.SerializeObject(new UpdateAuthCommandDto(accessToken), _serializerSettings));;
+		_client.Send(JsonConvert.SerializeObject(new UpdateAuthCommandDto(accessToken), _serializerSettings));
 		return Task.CompletedTask;
 	}
 
