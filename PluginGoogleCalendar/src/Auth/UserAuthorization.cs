@@ -48,14 +48,12 @@ public partial class UserAuthorization : ObservableRecipient
             ClientSecret = ClientSecret
         };
 
-        var initializer = new GoogleAuthorizationCodeFlow.Initializer
+        return new GoogleAuthorizationCodeFlow.Initializer
         {
             ClientSecrets = secrets,
             Scopes = Scopes,
             DataStore = new EncryptedFileDataStore(ApplicationDataPath),
         };
-        
-        return initializer;
     }
     
     public static async Task<bool> UserExists()
@@ -112,8 +110,7 @@ public partial class UserAuthorization : ObservableRecipient
         
         await _credential.IfSomeAsync(async c =>
         {
-            var info = await GetUserInfo(c);
-            UserInfo = info;
+            UserInfo = await GetUserInfo(c);
         });
 
         var returnValue = credential is not null;
@@ -168,7 +165,7 @@ public partial class UserAuthorization : ObservableRecipient
 
     public async Task<Option<string>> GetAccessToken()
     {
-        var option = await _credential.Match<Task<Option<string>>>(async credential => 
+        return await _credential.Match<Task<Option<string>>>(async credential => 
         {
             // Refreshes the access token when it has expired before returning it.
             var accessToken = await credential.GetAccessTokenForRequestAsync();
@@ -176,7 +173,5 @@ public partial class UserAuthorization : ObservableRecipient
         }, () => {
             return Task.FromResult(Option<string>.None);
         });
-
-        return option;
     }
 }
