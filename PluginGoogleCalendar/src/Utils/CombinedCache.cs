@@ -119,7 +119,6 @@ public class CombinedCache :
         // Ids that are cached but absent from the new list are dropped before the remaining ones
         // are upserted.
         var removedCalendarIds = Calendars.Keys
-            .Select(c => c)
             .Except(calendars.Select(c => c.Id))
             .ToList();
         
