@@ -61,11 +61,11 @@ public static class DateTimeExtensions
     
     public static string ToUserReadableTime(this DateTime dateTime, DateTime referenceDateTime)
     {
-        // isFuture is true when dateTime lies before the reference, and decides which one is
+        // isEarlier is true when dateTime lies before the reference, and decides which one is
         // "sooner".
-        var isFuture = dateTime < referenceDateTime;
-        var sooner = isFuture ? dateTime : referenceDateTime;
-        var later = isFuture ? referenceDateTime : dateTime;
+        var isEarlier = dateTime < referenceDateTime;
+        var sooner = isEarlier ? dateTime : referenceDateTime;
+        var later = isEarlier ? referenceDateTime : dateTime;
         
         var isSameDay = dateTime.EqualsWithinDate(referenceDateTime);
         // Only true when the later value is exactly midnight of the day after the sooner one.
