@@ -57,11 +57,11 @@ namespace PluginLync
         public void UpdateStatus()
         {
             if (!IsRunning) return;
-            bool lyncRunning;
-            Color col = GetLyncStatus(out lyncRunning);
+            bool inCall;
+            Color col = GetLyncStatus(out inCall);
             // The call pattern fires at most once every three seconds while a call lasts, even
             // though polling runs every one to three seconds.
-            if (lyncRunning &&  lastCheck <= DateTime.Now.AddSeconds(-3))
+            if (inCall &&  lastCheck <= DateTime.Now.AddSeconds(-3))
             {
                 lastCheck = DateTime.Now;
                 RaiseLyncCallPattern();
