@@ -57,8 +57,7 @@ namespace PluginLync
         public void UpdateStatus()
         {
             if (!IsRunning) return;
-            bool inCall;
-            Color col = GetLyncStatus(out inCall);
+            Color col = GetLyncStatus(out bool inCall);
             // The call pattern fires at most once every three seconds while a call lasts, even
             // though polling runs every one to three seconds.
             if (inCall &&  lastCheck <= DateTime.Now.AddSeconds(-3))
@@ -298,10 +297,9 @@ namespace PluginLync
 
                     object remoteCurrState = lyncClient.Self.Contact.GetContactInformation(ContactInformationType.Availability);
 
-                    long iVal; 
                     // An availability that does not parse becomes -1 and matches no band, leaving
                     // the color black.
-                    if (!long.TryParse(remoteCurrState.ToString(), out iVal))
+                    if (!long.TryParse(remoteCurrState.ToString(), out long iVal))
                     {
                         iVal = -1;
                     }
