@@ -183,15 +183,15 @@ namespace PluginLync
                 {
                     SetSelectedSelectableLight((QuaveBex.SelectableLight)sender);
                 }
-                System.Windows.Media.SolidColorBrush sb = (System.Windows.Media.SolidColorBrush)((QuaveBex.SelectableLight)(this.FActiveColorEllipse)).SendBrush;
-                System.Windows.Media.SolidColorBrush sb2 = (System.Windows.Media.SolidColorBrush)((QuaveBex.SelectableLight)(this.FActiveColorEllipse)).FillBrush;
-                if (sb != null)
+                System.Windows.Media.SolidColorBrush sendBrush = (System.Windows.Media.SolidColorBrush)((QuaveBex.SelectableLight)(this.FActiveColorEllipse)).SendBrush;
+                System.Windows.Media.SolidColorBrush fillBrush = (System.Windows.Media.SolidColorBrush)((QuaveBex.SelectableLight)(this.FActiveColorEllipse)).FillBrush;
+                if (sendBrush != null)
                 {
-                    return sb.Color;
+                    return sendBrush.Color;
                 }
                 else
                 {
-                    return sb2.Color;
+                    return fillBrush.Color;
                 }
             }
             finally
