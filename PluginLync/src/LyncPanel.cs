@@ -276,10 +276,10 @@ namespace PluginLync
                     {
 
                     object currState = lyncClient.Self.Contact.GetContactInformation(ContactInformationType.Activity);
-                    string s = currState.ToString();
+                    string activity = currState.ToString();
                     // These activity strings count as being in a call. Any failure while reading
                     // activity falls through to plain availability.
-                    if (s == "in-a-call" || s == "on-the-phone" || s =="in-a-conference" || s == "in-a-meeting")
+                    if (activity == "in-a-call" || activity == "on-the-phone" || activity =="in-a-conference" || activity == "in-a-meeting")
                     {
                         // The call state now comes from activity, so the flag set on conversation
                         // added is cleared here.
@@ -295,11 +295,11 @@ namespace PluginLync
                     }
 
 
-                    object remoteCurrState = lyncClient.Self.Contact.GetContactInformation(ContactInformationType.Availability);
+                    object availability = lyncClient.Self.Contact.GetContactInformation(ContactInformationType.Availability);
 
                     // An availability that does not parse becomes -1 and matches no band, leaving
                     // the color black.
-                    if (!long.TryParse(remoteCurrState.ToString(), out long iVal))
+                    if (!long.TryParse(availability.ToString(), out long iVal))
                     {
                         iVal = -1;
                     }
@@ -333,11 +333,11 @@ namespace PluginLync
             catch (System.NullReferenceException)
             {
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
                 lyncClient = null;
                 isMonitoringIncomingCalls = false;
-                lbError.Text = ex2.Message;
+                lbError.Text = ex.Message;
             }
 
             return col;
