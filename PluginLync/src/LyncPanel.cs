@@ -27,7 +27,7 @@ namespace PluginLync
         private DateTime lastCheck;
         private bool isMonitoringIncomingCalls = false;
         private bool incomingCallDetected = false;
-        private string incomignCallerId;
+        private string incomingCallerId;
         private Microsoft.Lync.Model.Conversation.Conversation incomingCallConversation;
         private Microsoft.Lync.Model.LyncClient lyncClient;
 
@@ -366,7 +366,7 @@ namespace PluginLync
             {
                 incomingCallDetected = true;
                 incomingCallConversation = e.Conversation;
-                incomignCallerId = e.Conversation.Properties[Microsoft.Lync.Model.Conversation.ConversationProperty.CallerDisplayName].ToString();
+                incomingCallerId = e.Conversation.Properties[Microsoft.Lync.Model.Conversation.ConversationProperty.CallerDisplayName].ToString();
 
                 // Conversation events can arrive off the UI thread. UpdateStatus touches controls
                 // and raises UI events, so it runs through the dispatcher.
