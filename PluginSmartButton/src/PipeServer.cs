@@ -98,12 +98,12 @@ namespace PluginSmartButton
                     // Only the start is anchored, so trailing text is ignored: "COLOR 255 128 0 x"
                     // still sets (255, 128, 0).
                     var match = Regex.Match(command, @"^COLOR ([0-9]+) ([0-9]+) ([0-9]+)");
-                    var matches = match.Groups;
+                    var groups = match.Groups;
                     // byte.TryParse rejects values above 255, so "COLOR 300 0 0" raises nothing.
                     if (match.Success
-                        && byte.TryParse(matches[1].Value, out var red)
-                        && byte.TryParse(matches[2].Value, out var green)
-                        && byte.TryParse(matches[3].Value, out var blue))
+                        && byte.TryParse(groups[1].Value, out var red)
+                        && byte.TryParse(groups[2].Value, out var green)
+                        && byte.TryParse(groups[3].Value, out var blue))
                     {
                         ColorSet?.Invoke(this, Color.FromRgb(red, green, blue));
                     }
