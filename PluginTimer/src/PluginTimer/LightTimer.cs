@@ -51,7 +51,7 @@ namespace PluginTimer
             {
                 if (_deleteCommand == null)
                 {
-                    _deleteCommand = new RelayCommand(param => DeleteShortcut());
+                    _deleteCommand = new RelayCommand(param => DeleteTimer());
                 }
                 return _deleteCommand;
             }
@@ -61,7 +61,7 @@ namespace PluginTimer
         /// Deleting the active slot changes the light, so the owner re-checks afterwards. Without
         /// an owner, nothing happens.
         /// </summary>
-        private void DeleteShortcut()
+        private void DeleteTimer()
         {
             if (_owner == null)
             {
