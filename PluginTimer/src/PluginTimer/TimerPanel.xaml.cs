@@ -255,8 +255,7 @@ namespace PluginTimer
         public void ApplySettings(PluginSettings settings)
         {
             timers.LoadFromSettings(settings);
-            object obj;
-            if (settings.TryGetValue("IsRunning", out obj))
+            if (settings.TryGetValue("IsRunning", out var obj))
             {
                 if (((int)obj) == 1)
                 {

@@ -185,20 +185,16 @@ namespace PluginTimer
         /// </summary>
         public void LoadFromSettings(PluginSettings settings)
         {
-            object obj;
-            if (settings.TryGetValue("TimersCount", out obj))
+            if (settings.TryGetValue("TimersCount", out var obj))
             {
                 int i;
                 for (i = 0; i < (int)obj; i++)
                 {
-                    object objStart;
-                    object objEnd;
-                    object objLight;
-                    if (settings.TryGetValue("StartTime" + i.ToString(), out objStart))
+                    if (settings.TryGetValue("StartTime" + i.ToString(), out var objStart))
                     {
-                        if (settings.TryGetValue("EndTime" + i.ToString(), out objEnd))
+                        if (settings.TryGetValue("EndTime" + i.ToString(), out var objEnd))
                         {
-                            if (settings.TryGetValue("Light" + i.ToString(), out objLight))
+                            if (settings.TryGetValue("Light" + i.ToString(), out var objLight))
                             {
                                 if ((objStart is string) && (objEnd is string) && (objLight is string))
                                 {
