@@ -102,12 +102,12 @@ namespace PluginTimer
             }
             if (LightChanged != null)
             {
-                LightTimer LT = panel.timers.GetActiveItem();
+                LightTimer activeTimer = panel.timers.GetActiveItem();
                 // Black is sent when no slot is active, including after the schedule stops.
                 Color Col = Color.FromRgb(0, 0, 0);
-                if (LT != null)
+                if (activeTimer != null)
                 {
-                    Col = LT.Light;
+                    Col = activeTimer.Light;
                 }
                 LightChanged(this, new LightChangeEventArgs(Col));
             }

@@ -73,17 +73,17 @@ namespace PluginTimer
 
         private void ComboBoxStart_DropDownOpened(object sender, EventArgs e)
         {
-            ComboBox A = sender as ComboBox;
+            ComboBox comboBox = sender as ComboBox;
             string Val = "";
             // A DataContext that is not a LightTimer leaves Val empty, so nothing gets selected.
             try
             {
-                Val = ((LightTimer)A.DataContext).StartTime;
+                Val = ((LightTimer)comboBox.DataContext).StartTime;
             }
             catch { }
             // Filling clears Items, so the selection must be set after it.
-            FillInComboboxWithTimes(A, true);
-            TimerPanel.SetComboboxText(A, Val);
+            FillInComboboxWithTimes(comboBox, true);
+            TimerPanel.SetComboboxText(comboBox, Val);
         }
 
         /// <summary>
@@ -110,10 +110,10 @@ namespace PluginTimer
         /// </summary>
         private void FillInComboboxWithTimes(ComboBox cmb, bool IsSelectingStartTime)
         {
-            List<string> LS;
+            List<string> times;
             cmb.Items.Clear();
-            LS = _timers.GenerateTimeSelection((LightTimer)cmb.DataContext, IsSelectingStartTime);
-            foreach (string s in LS)
+            times = _timers.GenerateTimeSelection((LightTimer)cmb.DataContext, IsSelectingStartTime);
+            foreach (string s in times)
             {
                 ComboBoxItem itm = new ComboBoxItem();
                 itm.Content = s;
@@ -123,15 +123,15 @@ namespace PluginTimer
 
         private void ComboBoxEnd_DropDownOpened(object sender, EventArgs e)
         {
-            ComboBox A = sender as ComboBox;
+            ComboBox comboBox = sender as ComboBox;
             string Val = "";
             try
             {
-                Val = ((LightTimer)(A.DataContext)).EndTime;
+                Val = ((LightTimer)(comboBox.DataContext)).EndTime;
             }
             catch { }
-            FillInComboboxWithTimes(A, false);
-            TimerPanel.SetComboboxText(A, Val);
+            FillInComboboxWithTimes(comboBox, false);
+            TimerPanel.SetComboboxText(comboBox, Val);
         }
 
         public static readonly RoutedUICommand StartTimerCommand = new RoutedUICommand();
@@ -255,9 +255,9 @@ namespace PluginTimer
         public void ApplySettings(PluginSettings settings)
         {
             timers.LoadFromSettings(settings);
-            if (settings.TryGetValue("IsRunning", out var obj))
+            if (settings.TryGetValue("IsRunning", out var isRunning))
             {
-                if (((int)obj) == 1)
+                if (((int)isRunning) == 1)
                 {
                     StartTimer();
                     // Called directly because StartTimer's immediate tick returns early while the

@@ -138,17 +138,17 @@ namespace PluginTimer
 
         public void CheckActiveItemChanged()
         {
-            LightTimer LT = GetActiveItem();
+            LightTimer activeTimer = GetActiveItem();
             Color Col = Color.FromRgb(0, 0, 0);
-            if (LT != null)
+            if (activeTimer != null)
             {
-                Col = LT.Light;
+                Col = activeTimer.Light;
             }
             // Colour is compared too, so recolouring the active slot also updates the light. The
             // new state is recorded even when not running, so no event is replayed later.
-            if ((LT != PreviouslyActive) || (Col != PreviousColor))
+            if ((activeTimer != PreviouslyActive) || (Col != PreviousColor))
             {
-                PreviouslyActive = LT;
+                PreviouslyActive = activeTimer;
                 PreviousColor = Col;
                 if (!(IsDelayedActiveChangedChecking))
                 {
@@ -185,10 +185,10 @@ namespace PluginTimer
         /// </summary>
         public void LoadFromSettings(PluginSettings settings)
         {
-            if (settings.TryGetValue("TimersCount", out var obj))
+            if (settings.TryGetValue("TimersCount", out var timersCount))
             {
                 int i;
-                for (i = 0; i < (int)obj; i++)
+                for (i = 0; i < (int)timersCount; i++)
                 {
                     if (settings.TryGetValue("StartTime" + i.ToString(), out var objStart))
                     {
