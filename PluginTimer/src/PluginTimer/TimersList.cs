@@ -125,7 +125,6 @@ namespace PluginTimer
         /// </summary>
         public LightTimer GetActiveItem()
         {
-            LightTimer Result = null;
             foreach (LightTimer item in this)
             {
                 if (item.IsActive)
@@ -133,7 +132,7 @@ namespace PluginTimer
                     return item;
                 }
             }
-            return Result;
+            return null;
         }
 
         public void CheckActiveItemChanged()
@@ -187,8 +186,7 @@ namespace PluginTimer
         {
             if (settings.TryGetValue("TimersCount", out var timersCount))
             {
-                int i;
-                for (i = 0; i < (int)timersCount; i++)
+                for (int i = 0; i < (int)timersCount; i++)
                 {
                     if (settings.TryGetValue("StartTime" + i.ToString(), out var objStart))
                     {
