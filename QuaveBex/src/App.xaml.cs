@@ -92,7 +92,7 @@ namespace QuaveBex
                         {
                             // The hook may run on a non-UI thread, and the window must be built on
                             // the dispatcher; Invoke blocks until the modal dialog closes.
-                            var action = Current.Dispatcher.Invoke(() =>
+                            var crashDialog = Current.Dispatcher.Invoke(() =>
                             {
                                 var owner = Current.MainWindow;
                                 CrashReportWindow dialog;
@@ -123,7 +123,7 @@ namespace QuaveBex
                             // When the user declines, null is returned and the event is not
                             // sent; a choice to send, or a failure of the dialog, lets the event
                             // go through.
-                            if (!action.SendCrash)
+                            if (!crashDialog.SendCrash)
                                 return null;
                         }
                         catch

@@ -148,9 +148,9 @@ internal static class LuxSettings
         // An empty or missing port keeps the field initialiser value, 5383.
         FIncomingWebhookPort = inWebhookPort == "" ? FIncomingWebhookPort : inWebhookPort;
 
-        var inWebhookColor = ReadStringSetting(VAL_NAME_IN_WEBHOOK_TOKEN);
+        var inWebhookToken = ReadStringSetting(VAL_NAME_IN_WEBHOOK_TOKEN);
         // Likewise, an empty or missing token keeps the initialiser value.
-        FIncomingWebhookToken = inWebhookColor == "" ? FIncomingWebhookToken : inWebhookColor;
+        FIncomingWebhookToken = inWebhookToken == "" ? FIncomingWebhookToken : inWebhookToken;
 
         //COLOR SETTINGS
         FCustomColor = ReadColorSetting(VAL_NAME_CUSTOM_COLOR, DefaultCustomColor);

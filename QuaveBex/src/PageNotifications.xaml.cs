@@ -41,16 +41,16 @@ namespace QuaveBex
             String Key = Guid.NewGuid().ToString();
             NotificationPluginSettings Values = new();
 
-            int impl;
-            INotificationPlugin pluginWindow = ((ConnectionAddedEventArgs)e).Plugin;
+            int interval;
+            INotificationPlugin plugin = ((ConnectionAddedEventArgs)e).Plugin;
 
-            // Add fills Values through ref and sets impl; nothing is stored unless both Add and
+            // Add fills Values through ref and sets interval; nothing is stored unless both Add and
             // Load succeed.
-            if (pluginWindow.Add(Key, ref Values, (Window)App.mainForm, out impl))
+            if (plugin.Add(Key, ref Values, (Window)App.mainForm, out interval))
             {
-                if (pluginWindow.Load(Key, Values))
+                if (plugin.Load(Key, Values))
                 {
-                    Plugins.AddPlugin(Key, impl, 1, true, pluginWindow);
+                    Plugins.AddPlugin(Key, interval, 1, true, plugin);
 
                     // Settings go under the same key passed to AddPlugin, keeping the two paired.
                     LuxSettings.WriteNotificationPluginSettings(Key, Values);
