@@ -253,35 +253,35 @@ internal static class LuxLight
         }
         else
         {
-            Color col2 = Colors.White;
-            Color col3 = Colors.Red;
+            Color maxColor = Colors.White;
+            Color minColor = Colors.Red;
             WaveType wavetype = WaveType.Sine;
             byte speed = 5;
             switch (pattern.ID)
             {
                 case 201:
-                    col2 = Colors.Cyan; // maxColor;
-                    col3 = Colors.Blue; // minColor;
+                    maxColor = Colors.Cyan;
+                    minColor = Colors.Blue;
                     break;
                 case 202:
-                    col2 = Colors.Blue; // maxColor;
-                    col3 = Colors.White; // minColor;
+                    maxColor = Colors.Blue;
+                    minColor = Colors.White;
                     break;
                 case 203:
-                    col2 = Colors.Magenta; // maxColor;
-                    col3 = Colors.Lime; // minColor;
+                    maxColor = Colors.Magenta;
+                    minColor = Colors.Lime;
                     wavetype = WaveType.Triangle;
                     break;
             }
             // Suppresses pattern-ended signals so the solid colour sent just before the wave does
             // not count as a finished pattern.
             LuxControl.Instance.IgnoreAllPatternEndedSignals(200);
-            col2.A = 0xfe;
-            col3.A = 0xfe;
-            await SetLightInMaxBrightnessAsync(col2, true, true).ConfigureAwait(false);
+            maxColor.A = 0xfe;
+            minColor.A = 0xfe;
+            await SetLightInMaxBrightnessAsync(maxColor, true, true).ConfigureAwait(false);
             await Task.Delay(50).ConfigureAwait(false);
             LuxControl.Instance.IsPlayingPattern = true;
-            return await LuxControl.Instance.PlayWaveTask(wavetype, col3, speed, times).ConfigureAwait(false);
+            return await LuxControl.Instance.PlayWaveTask(wavetype, minColor, speed, times).ConfigureAwait(false);
         }
     }
 

@@ -18,7 +18,7 @@ public class Pipeserver
 
     public static void createPipeServer()
     {
-        var d = Encoding.Default.GetDecoder();
+        var decoder = Encoding.Default.GetDecoder();
         var bytes = new byte[BufferSize];
         var chars = new char[BufferSize];
         var numBytes = 0;
@@ -43,13 +43,13 @@ public class Pipeserver
                         numBytes = pipeServer.Read(bytes, 0, BufferSize);
                         if (numBytes > 0)
                         {
-                            var numChars = d.GetCharCount(bytes, 0, numBytes);
-                            d.GetChars(bytes, 0, numBytes, chars, 0);
+                            var numChars = decoder.GetCharCount(bytes, 0, numBytes);
+                            decoder.GetChars(bytes, 0, numBytes, chars, 0);
                             sb.Append(chars, 0, numChars);
                         }
                     } while (numBytes > 0 && !pipeServer.IsMessageComplete);
 
-                    d.Reset();
+                    decoder.Reset();
                     // Any non-empty message shows the window; its text is never checked.
                     if (numBytes > 0)
                     {
