@@ -19,7 +19,7 @@ namespace QuaveBex
 
         public static SolidColorBrush GetIconColor(UIElement element)
         {
-            if ((object)element == null)
+            if (element == null)
                 throw new ArgumentNullException("element");
 
             return (SolidColorBrush)element.GetValue(IconColorProperty);
@@ -27,7 +27,7 @@ namespace QuaveBex
 
         public static void SetIconColor(UIElement element, SolidColorBrush value)
         {
-            if ((object)element == null)
+            if (element == null)
                 throw new ArgumentNullException("element");
 
             element.SetValue(IconColorProperty, value);
@@ -36,7 +36,7 @@ namespace QuaveBex
 
         public static SolidColorBrush GetSendColor(UIElement element)
         {
-            if ((object)element == null)
+            if (element == null)
                 throw new ArgumentNullException("element");
 
             return (SolidColorBrush)element.GetValue(SendColorProperty);
@@ -44,7 +44,7 @@ namespace QuaveBex
 
         public static void SetSendColor(UIElement element, SolidColorBrush value)
         {
-            if ((object)element == null)
+            if (element == null)
                 throw new ArgumentNullException("element");
 
             element.SetValue(SendColorProperty, value);
@@ -53,7 +53,7 @@ namespace QuaveBex
 
         public static void RefreshSolidColorMenuItemIcon(System.Windows.Media.Color selectedColor, Image icon, int w = 0, int h = 0)
         {
-            if ((object)icon != null)
+            if (icon != null)
             {
                 // ToString on a missing value throws, so both properties must be set on every icon
                 // passed in.

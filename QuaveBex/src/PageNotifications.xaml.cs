@@ -46,7 +46,7 @@ namespace QuaveBex
 
             // Add fills Values through ref and sets interval; nothing is stored unless both Add and
             // Load succeed.
-            if (plugin.Add(Key, ref Values, (Window)App.mainForm, out interval))
+            if (plugin.Add(Key, ref Values, App.mainForm, out interval))
             {
                 if (plugin.Load(Key, Values))
                 {

@@ -173,7 +173,7 @@ namespace QuaveBex
             int pos = GetCharacterIndex(selectedDigit);
             char[] chars = _text.ToCharArray();
             // OR with '0' turns 0 to 9 into the digit character, e.g. 7 gives '7'.
-            chars[pos] = (char)((int)'0' | digit);
+            chars[pos] = (char)('0' | digit);
             _text = new string(chars);
         }
 
