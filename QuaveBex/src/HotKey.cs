@@ -101,10 +101,9 @@ namespace QuaveBex
 
         public void Unregister()
         {
-            HotKey hotKey;
             // Only this instance's entry in the shared table is unregistered, so calling this
             // twice, before Register, or on a second HotKey with the same gesture does nothing.
-            if (_dictHotKeyToCalBackProc != null && _dictHotKeyToCalBackProc.TryGetValue(Id, out hotKey) && hotKey == this)
+            if (_dictHotKeyToCalBackProc != null && _dictHotKeyToCalBackProc.TryGetValue(Id, out var hotKey) && hotKey == this)
             {
                 UnregisterHotKey(IntPtr.Zero, Id);
                 _dictHotKeyToCalBackProc.Remove(Id);
@@ -117,11 +116,9 @@ namespace QuaveBex
             {
                 if (msg.message == WmHotKey)
                 {
-                    HotKey hotKey;
-
                     // wParam carries the id passed to RegisterHotKey, which is why Id must be the
                     // dictionary key.
-                    if (_dictHotKeyToCalBackProc.TryGetValue((int)msg.wParam, out hotKey))
+                    if (_dictHotKeyToCalBackProc.TryGetValue((int)msg.wParam, out var hotKey))
                     {
                         if (hotKey.Action != null)
                         {

@@ -34,10 +34,7 @@ internal static class LuxLight
     /// </summary>
     private static Color BrightenColor(Color col, double brightness)
     {
-        double hue = 0.0,
-               sat = 0.0,
-               val = 0.0;
-        ColorUtilities.ColorToHSV(col, out hue, out sat, out val);
+        ColorUtilities.ColorToHSV(col, out var hue, out var sat, out var val);
         val *= brightness;
         return ColorUtilities.ColorFromHSV(hue, sat, val);
     }

@@ -55,20 +55,18 @@ namespace QuaveBex
         {
             var plugins = LuxSettings.ReadNotificationPlugins();
 
-            object count;
-            if (plugins.TryGetValue("count", out count))
+            if (plugins.TryGetValue("count", out var count))
             {
                 // Count and the stored numbers are cast straight to int, so settings must hand
                 // them back as boxed ints.
                 for (int i = 0; i < (int)count; i++)
                 {
-                    object type, id, interval, pattern, enabled;
                     // An index with any key missing is skipped without error.
-                    if (    plugins.TryGetValue("type" + i.ToString(), out type)   &&
-                            plugins.TryGetValue("id" + i.ToString(), out id)   &&
-                            plugins.TryGetValue("interval" + i.ToString(), out interval) &&
-                            plugins.TryGetValue("pattern" + i.ToString(), out pattern) &&
-                            plugins.TryGetValue("enabled" + i.ToString(), out enabled))
+                    if (    plugins.TryGetValue("type" + i.ToString(), out var type)   &&
+                            plugins.TryGetValue("id" + i.ToString(), out var id)   &&
+                            plugins.TryGetValue("interval" + i.ToString(), out var interval) &&
+                            plugins.TryGetValue("pattern" + i.ToString(), out var pattern) &&
+                            plugins.TryGetValue("enabled" + i.ToString(), out var enabled))
                     {
                         foreach (var element in info)
                         {

@@ -41,12 +41,11 @@ namespace QuaveBex
             String Key = Guid.NewGuid().ToString();
             NotificationPluginSettings Values = new();
 
-            int interval;
             INotificationPlugin plugin = ((ConnectionAddedEventArgs)e).Plugin;
 
             // Add fills Values through ref and sets interval; nothing is stored unless both Add and
             // Load succeed.
-            if (plugin.Add(Key, ref Values, App.mainForm, out interval))
+            if (plugin.Add(Key, ref Values, App.mainForm, out int interval))
             {
                 if (plugin.Load(Key, Values))
                 {

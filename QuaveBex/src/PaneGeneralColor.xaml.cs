@@ -90,10 +90,7 @@ public partial class PaneGeneralColor : UserControl
             return;
         }
 
-        double colorHue;
-        double colorSaturation;
-        double colorValue;
-        ColorUtilities.ColorToHSV(col, out colorHue, out colorSaturation, out colorValue);
+        ColorUtilities.ColorToHSV(col, out var colorHue, out var colorSaturation, out var colorValue);
 
         var old = FlagSetter.Start(ref disableSendingToDevice);
         try
