@@ -154,8 +154,7 @@ public partial class PaneColorblindColor : UserControl
 
             var sbrush = (SolidColorBrush)((SelectableLight)FActiveColorEllipse!).SendBrush!;
             var bbrush = (SolidColorBrush)((SelectableLight)FActiveColorEllipse).FillBrush!;
-            var color = sbrush != null ? sbrush.Color : bbrush.Color;
-            return color;
+            return sbrush != null ? sbrush.Color : bbrush.Color;
         }
         finally
         {

@@ -95,7 +95,6 @@ public partial class PaneGeneralColor : UserControl
         var old = FlagSetter.Start(ref disableSendingToDevice);
         try
         {
-            var sl = (SelectableLight)FActiveColorEllipse!;
             if (!isActive)
             {
                 doNotSelectCustomColorBySlider = true;
@@ -240,8 +239,7 @@ public partial class PaneGeneralColor : UserControl
 
             var sbrush = (SolidColorBrush)((SelectableLight)FActiveColorEllipse!).SendBrush!;
             var bbrush = (SolidColorBrush)((SelectableLight)FActiveColorEllipse).FillBrush!;
-            var color = sbrush != null ? sbrush.Color : bbrush.Color;
-            return color;
+            return sbrush != null ? sbrush.Color : bbrush.Color;
         }
         finally
         {
