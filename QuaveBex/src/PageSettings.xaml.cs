@@ -227,7 +227,7 @@ public partial class PageSettings
     {
       if (key == Key.Delete)
       {
-        ((TextBox)sender).Text = "None";
+        ((TextBox)sender).Text = LuxHotKey.HOTKEY_TEXT_NONE;
         HotkeysChanged();
       }
 
@@ -245,7 +245,7 @@ public partial class PageSettings
     {
       // User can use keys that have no shortcut name
       // Example: VolumeUp / VolumeDown / VolumeMute
-      shortcutText = "None";
+      shortcutText = LuxHotKey.HOTKEY_TEXT_NONE;
     }
 
     // Update the text box
@@ -265,8 +265,8 @@ public partial class PageSettings
     if ((sender as TextBox).DataContext is not LuxHotKey hotKey) return;
     // The binding updates on every change, so this placeholder is also written back to
     // ShortcutText.
-    if (hotKey.ShortcutText == "None")
-      (sender as TextBox).Text = "Type Shortcut";
+    if (hotKey.ShortcutText == LuxHotKey.HOTKEY_TEXT_NONE)
+      (sender as TextBox).Text = LuxHotKey.HOTKEY_TEXT_TYPE;
   }
 
   private void HotkeysChanged()
