@@ -126,14 +126,14 @@ namespace QuaveBex
                     SolidColorBrush scb = new SolidColorBrush(col);
                     image.SetValue(IconMetaProperties.IconColorProperty, scb);
                     image.SetValue(IconMetaProperties.SendColorProperty, scb);
-                    Color colx = Colors.Transparent;
+                    Color selectedColor = Colors.Transparent;
                     if (SendBrush != null)
                     {
-                        colx = (SendBrush as SolidColorBrush).Color;
+                        selectedColor = (SendBrush as SolidColorBrush).Color;
                     }
                     // Zero width and height are passed here, unlike the sized redraw in
                     // Image_SizeChanged.
-                    IconMetaProperties.RefreshSolidColorMenuItemIcon(colx, image, 0, 0);
+                    IconMetaProperties.RefreshSolidColorMenuItemIcon(selectedColor, image, 0, 0);
                 }
             }
         }
@@ -174,12 +174,12 @@ namespace QuaveBex
             get
             {
                 // returns color brush based on sendbrush
-                Brush b1 = (Brush)GetValue(FillBrushProperty);
+                Brush fillBrush = (Brush)GetValue(FillBrushProperty);
                 // DrawBrush resolves what the light shows: an explicit FillBrush wins, otherwise
                 // the send colour is mapped back to the icon colour of the matching palette entry.
                 // With neither brush set it returns null.
-                SolidColorBrush b = (SolidColorBrush)GetValue(SendBrushProperty);
-                if (b1 != null || b == null) return b1;
+                SolidColorBrush sendBrush = (SolidColorBrush)GetValue(SendBrushProperty);
+                if (fillBrush != null || sendBrush == null) return fillBrush;
 
                 foreach (object o in (FindResource("menuColors") as ContextMenu).Items)
                 {
@@ -189,10 +189,10 @@ namespace QuaveBex
                     // Menu entries store two colours, the colour sent to the device and the colour
                     // drawn; the first entry whose send colour matches decides the drawn colour,
                     // so duplicate send colours resolve to the earlier entry.
-                    if (sendColor.Color == b.Color) return iconColor;
+                    if (sendColor.Color == sendBrush.Color) return iconColor;
                 }
                 // No palette entry matched, so the send colour itself is drawn.
-                return b;
+                return sendBrush;
             }
         }
 
