@@ -15,7 +15,7 @@ namespace QuaveBex;
 public partial class PaneGeneralColor : UserControl
 {
     /// <summary>
-    /// Not read in the code shown.
+    /// Not read anywhere.
     /// </summary>
     private const double MinBrightnessThreshold = 0.03;
 
