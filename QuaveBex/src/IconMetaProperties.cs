@@ -13,9 +13,9 @@ namespace QuaveBex
     public static class IconMetaProperties
     {
         public static readonly DependencyProperty IconColorProperty = DependencyProperty.RegisterAttached("IconColor", typeof(SolidColorBrush), typeof(IconMetaProperties),
-            new FrameworkPropertyMetadata((PropertyChangedCallback)null));
+            new FrameworkPropertyMetadata(null));
         public static readonly DependencyProperty SendColorProperty = DependencyProperty.RegisterAttached("SendColor", typeof(SolidColorBrush), typeof(IconMetaProperties),
-            new FrameworkPropertyMetadata((PropertyChangedCallback)null));
+            new FrameworkPropertyMetadata(null));
 
         public static SolidColorBrush GetIconColor(UIElement element)
         {
