@@ -65,16 +65,16 @@ public partial class PaneGeneralColor : UserControl
             // Cleared before sending so that one slider value is sent only once.
             sliderDelayedColor = null;
 
-            var old = FlagSetter.Start(ref ignoreExternalCustomColorChanges);
-            var old2 = FlagSetter.Start(ref ignoreExternalLightChanges);
+            var oldIgnoreCustomColor = FlagSetter.Start(ref ignoreExternalCustomColorChanges);
+            var oldIgnoreLight = FlagSetter.Start(ref ignoreExternalLightChanges);
             try
             {
                 LuxCustomColorMediator.SetCustomColor(color, true);
             }
             finally
             {
-                FlagSetter.End(ref ignoreExternalCustomColorChanges, old);
-                FlagSetter.End(ref ignoreExternalLightChanges, old2);
+                FlagSetter.End(ref ignoreExternalCustomColorChanges, oldIgnoreCustomColor);
+                FlagSetter.End(ref ignoreExternalLightChanges, oldIgnoreLight);
             }
         }
     }
@@ -316,8 +316,8 @@ public partial class PaneGeneralColor : UserControl
 
             var newColor = ((SolidColorBrush)ellipseCustom.SendBrush!).Color;
 
-            var old = FlagSetter.Start(ref ignoreExternalCustomColorChanges);
-            var old2 = FlagSetter.Start(ref ignoreExternalLightChanges);
+            var oldIgnoreCustomColor = FlagSetter.Start(ref ignoreExternalCustomColorChanges);
+            var oldIgnoreLight = FlagSetter.Start(ref ignoreExternalLightChanges);
             try
             {
                 if (!doNotSelectCustomColorBySlider)
@@ -333,8 +333,8 @@ public partial class PaneGeneralColor : UserControl
             }
             finally
             {
-                FlagSetter.End(ref ignoreExternalCustomColorChanges, old);
-                FlagSetter.End(ref ignoreExternalLightChanges, old2);
+                FlagSetter.End(ref ignoreExternalCustomColorChanges, oldIgnoreCustomColor);
+                FlagSetter.End(ref ignoreExternalLightChanges, oldIgnoreLight);
             }
         }
     }
