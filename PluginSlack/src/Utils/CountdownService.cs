@@ -44,10 +44,10 @@ public class CountdownService
     /// </summary>
     private void OnRendering(object sender, EventArgs e)
     {
-        var elapsed = _defaultDuration - _stopwatch.Elapsed;
-        if (elapsed > TimeSpan.Zero)
+        var remaining = _defaultDuration - _stopwatch.Elapsed;
+        if (remaining > TimeSpan.Zero)
         {
-            CountdownTick?.Invoke(this, elapsed);
+            CountdownTick?.Invoke(this, remaining);
             return;
         }
 
