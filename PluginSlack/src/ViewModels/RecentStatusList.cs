@@ -148,9 +148,9 @@ public class RecentStatusList : ObservableRecipient,
             
             // Duplicate statuses in one batch map to the same existing card, which is then added
             // more than once.
-            foreach (var status in statuses.Select(status => currentStatuses.FirstOrDefault(s => s.Status.Equals(status)) ?? new StatusCard(status, Colors.Yellow, CountdownService)))
+            foreach (var card in statuses.Select(status => currentStatuses.FirstOrDefault(s => s.Status.Equals(status)) ?? new StatusCard(status, Colors.Yellow, CountdownService)))
             {
-                RecentStatuses.Add(status);
+                RecentStatuses.Add(card);
             }
             
             OnPropertyChanged(nameof(HasStatuses));
@@ -173,9 +173,9 @@ public class RecentStatusList : ObservableRecipient,
     /// </summary>
     public void Receive(RequestStatusRemoval message)
     {
-        var currentStatus = SlackStatus.FromUnicode(message.Text, message.EmojiUnicode);
+        var status = SlackStatus.FromUnicode(message.Text, message.EmojiUnicode);
 
-        var toRemove = RecentStatuses.FirstOrDefault(s => s.Status.Equals(currentStatus));
+        var toRemove = RecentStatuses.FirstOrDefault(s => s.Status.Equals(status));
         if (toRemove is not null)
         {
             RecentStatuses.Remove(toRemove);
