@@ -66,7 +66,7 @@ public class SlackEventClient : ObservableRecipient,
             // sends protobuf Ping messages instead.
             var client = new System.Net.WebSockets.ClientWebSocket
             {
-                Options = { KeepAliveInterval = TimeSpan.FromSeconds(0) }
+                Options = { KeepAliveInterval = TimeSpan.Zero }
             };
 
             Log.Debug("Setting headers");
@@ -164,7 +164,7 @@ public class SlackEventClient : ObservableRecipient,
         
         Log.Debug("Stopping client");
 
-        _keepaliveTimer.Change(-1, -1);
+        _keepaliveTimer.Change(Timeout.Infinite, Timeout.Infinite);
         await _client.Stop(System.Net.WebSockets.WebSocketCloseStatus.NormalClosure, string.Empty);
     }
     
