@@ -70,7 +70,7 @@ public class StatusColorController : ObservableRecipient,
         var status = SlackStatus.FromUnicode(message.Text, message.EmojiUnicode);
         _dispatcher.Invoke(() =>
         {
-            return _savedStatuses.Remove(status);
+            _savedStatuses.Remove(status);
         });
 
         if (!status.Equals(_currentStatus))
@@ -93,7 +93,7 @@ public class StatusColorController : ObservableRecipient,
         var color = Color.FromArgb(message.ColorHex);
         _dispatcher.Invoke(() =>
         {
-            return _savedStatuses[status] = color;
+            _savedStatuses[status] = color;
         });
         
         if (!status.Equals(_currentStatus))
@@ -110,7 +110,7 @@ public class StatusColorController : ObservableRecipient,
         
         _dispatcher.Invoke(() =>
         {
-            return _currentStatus = status;
+            _currentStatus = status;
         });
 
         // An empty status, or one not among the recent notifications, turns the light black.
