@@ -31,7 +31,7 @@ public partial class SlackTokenCache : ObservableRecipient,
     private const string UserInfoEndpoint = "https://slack.com/api/openid.connect.userInfo";
     private const string ClientId = "YOUR_SLACK_CLIENT_ID";
     private const string Scope = "openid profile email";
-    private static readonly string ServerBaseUrl = $"https://{Variables.ServerBaseUrl}";
+    private static readonly string ServerBaseUrl = $"https://{Variables.ServerHost}";
     /// <summary>
     /// Token exchange and redirect go through the gateway, not Slack, so the gateway must stay
     /// reachable for both sign-in and refresh.

@@ -33,7 +33,7 @@ public class SlackEventClient : ObservableRecipient,
 {
     private static readonly ILogger Log = Serilog.Log.ForContext("Tag", "SlackEventClient");
 
-    private static readonly string ServerBaseUrl = $"wss://{Variables.ServerBaseUrl}";
+    private static readonly string ServerBaseUrl = $"wss://{Variables.ServerHost}";
     private static readonly string WebsocketEndpoint = $"{ServerBaseUrl}/slack/gateway/v1/ws";
 
     private readonly SlackTokenCache _tokenCache;

@@ -152,7 +152,7 @@ public partial class ControlPage : ObservableRecipient,
     {
         // UseShellExecute is needed so the URL opens in the default browser rather than being run
         // as an executable.
-        Process.Start(new ProcessStartInfo($"https://{Variables.ServerBaseUrl}/slack/install") { UseShellExecute = true });
+        Process.Start(new ProcessStartInfo($"https://{Variables.ServerHost}/slack/install") { UseShellExecute = true });
         Analytics.Instance.SendEvent("/", "slack-app-authorization-click").Forget();
     }
 
