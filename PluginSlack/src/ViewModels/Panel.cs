@@ -7,7 +7,6 @@ using QuaveBex.utils;
 using Alvonix.Security.Messages;
 using PluginSlack.Auth;
 using PluginSlack.Messages;
-using AuthStateChangedMessage = Alvonix.Security.Messages.AuthStateChangedMessage;
 using Serilog;
 
 namespace PluginSlack.ViewModels;
