@@ -87,7 +87,7 @@ public partial class ControlPage : ObservableRecipient,
     {
         // The brush uses the adjusted colour, while the hex text below shows the colour as
         // received.
-        Color = new SolidColorBrush((color.AdjustColor()).ToMediaColor());
+        Color = new SolidColorBrush(color.AdjustColor().ToMediaColor());
         ColorText = color.ToHex();
     }
 
